@@ -1,0 +1,152 @@
+namespace App.Caching2
+{
+  using ZENSANIA.Metadatas;
+  using System;
+  using System.Collections.Generic;
+  using System.Linq;
+  using System.Runtime.CompilerServices;
+
+  internal class MetadataCache2
+  {
+    private static MetadataCache2 instance;
+
+    private static object syncRoot;
+
+    private Dictionary<Guid, Dictionary<string, object>> values;
+
+    private MetadataCache2()
+    {
+      this.values = new Dictionary<Guid, Dictionary<string, object>>();
+    }
+
+    public static MetadataCache2 GetInstance()
+    {
+      // Double-checked creation: the second test inside the lock keeps two racing threads from
+      // each building an instance.
+      if (instance == null)
+      {
+        lock (syncRoot)
+        {
+          if (instance == null)
+          {
+            instance = new MetadataCache2();
+          }
+        }
+      }
+
+      return instance;
+    }
+
+    /// <summary>
+    /// Synchronized locks this instance, so concurrent stores cannot corrupt the dictionary; a
+    /// repeated id replaces the earlier values.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.Synchronized)]
+    internal void StoreValues(Guid id, Dictionary<string, object> filterValues)
+    {
+      if (values.ContainsKey(id))
+      {
+        values[id] = filterValues;
+        return;
+      }
+
+      values.Add(id, filterValues);
+    }
+
+    public static InputMetadata GetMetadata(Guid id)
+    {
+      // An empty id returns null before the store is queried.
+      if (id == Guid.Empty)
+      {
+        return null;
+      }
+
+      // The metadata comes from the shared store entry, so the changes below alter that cached
+      // object rather than a copy.
+      InputMetadata inputMetadata = (InputMetadata)GetMetadataObject(MetadataCache.MetadataStore.GetInstance().Database().Find(id));
+      Dictionary<string, object> value;
+      GetInstance().values.TryGetValue(id, out value);
+      if (value == null)
+      {
+        return inputMetadata;
+      }
+
+      Dictionary<string, object>.Enumerator enumerator = value.GetEnumerator();
+      try
+      {
+        while (enumerator.MoveNext())
+        {
+          FilterState state = new FilterState();
+          state.item = enumerator.Current;
+          // The first filter whose name equals the stored key exactly (ordinal, case-sensitive)
+          // receives the value; keys with no matching filter are skipped.
+          InputMetadata.FilterColumn filterColumn = ((IEnumerable<InputMetadata.FilterColumn>)inputMetadata.Filters).Where(state.Matches).FirstOrDefault();
+          if (filterColumn == null)
+          {
+            continue;
+          }
+
+          filterColumn.Enable = true;
+          // Stored values are turned into text with ToString, so a null stored value throws here.
+          filterColumn.Value = state.item.Value.ToString();
+          filterColumn.Type = Hashing.CryptoHelper.LookupString(2114);
+        }
+      }
+      finally
+      {
+        enumerator.Dispose();
+      }
+
+      return inputMetadata;
+    }
+
+    public static void RegisterMetadata(Guid id, InputMetadata metadata)
+    {
+      ((MetadataCache.MetadataStore)GetRuntimeHost()).SaveMetadata(id, metadata);
+      ((CacheManagement.CacheManager)GetService(GetRuntimeHost())).Find(id).Metadata = metadata;
+    }
+
+    /// <summary>
+    /// The lock object exists before any call to GetInstance can use it.
+    /// </summary>
+    static MetadataCache2()
+    {
+      syncRoot = new object();
+    }
+
+    internal static object GetMetadataObject(object entry)
+    {
+      return ((EntryCaching.CacheEntry)entry).Metadata;
+    }
+
+    internal static object GetRuntimeHost()
+    {
+      return MetadataCache.MetadataStore.GetInstance();
+    }
+
+    internal static object GetService(object store)
+    {
+      return ((MetadataCache.MetadataStore)store).Database();
+    }
+
+    private sealed class FilterState
+    {
+      public KeyValuePair<string, object> item;
+
+      internal bool Matches(InputMetadata.FilterColumn column)
+      {
+        return NamesEqual(GetColumnName(column), item.Key);
+      }
+
+      internal static object GetColumnName(object column)
+      {
+        return ((InputMetadata.FilterColumn)column).Name;
+      }
+
+      internal static bool NamesEqual(object left, object right)
+      {
+        return (string)left == (string)right;
+      }
+    }
+  }
+}

@@ -1,0 +1,142 @@
+using EntryCaching;
+using Hashing;
+using System;
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using ZENSANIA.Threading;
+
+namespace CacheManagement
+{
+    /// <summary>
+    /// 最新刷新缓存管理器
+    /// </summary>
+    internal class CacheManager : IWorkerEngine
+    {
+        /// <summary>
+        /// 计划表
+        /// </summary>
+        private Dictionary<Guid, CacheEntry> entries;
+
+        /// <summary>
+        /// 取数据刷新对象
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.Synchronized | MethodImplOptions.NoInlining)]
+        internal CacheEntry GetOrAdd(Guid id, TimeSpan lifetime)
+        {
+            CacheEntry entry = null;
+            if (this.entries.TryGetValue(id, out entry))
+            {
+                return entry;
+            }
+            entry = new CacheEntry();
+            CacheManager.SetEntryId(entry, id);
+            // The created time and the last-refresh time both come from the same parsed lookup
+            // string, not from the clock. Parse throws if that string is not a date.
+            entry.SetCreatedTime(System.DateTime.Parse(CryptoHelper.LookupString(72)));
+            CacheManager.SetEntryCreatedTime(entry, System.DateTime.Parse(CryptoHelper.LookupString(72)));
+            entry.SetLifetime(lifetime);
+            // Loading and the first sync run before the entry is added to the table. A failure in
+            // either leaves no entry behind.
+            entry.Register();
+            CacheManager.EvictEntry(entry);
+            // The whole method is already synchronized on this instance. This lock and ContainsKey
+            // only guard the add. On a duplicate id the stored entry is kept, but the newly built
+            // one is still returned.
+            lock (this.entries)
+            {
+                if (!this.entries.ContainsKey(id))
+                {
+                    this.entries.Add(id, entry);
+                }
+            }
+            // Start is called after every newly created entry, even when the id was already
+            // present.
+            this.Start();
+            return entry;
+        }
+
+        /// <summary>
+        /// 取数据刷新对象
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
+        public CacheEntry Find(Guid id)
+        {
+            CacheEntry entry;
+            if (!this.entries.TryGetValue(id, out entry))
+            {
+                // An unknown id gets a zero lifetime, so later lookups take the zero branch below
+                // until metadata sets a cycle.
+                return this.GetOrAdd(id, new TimeSpan(0, 0, 0));
+            }
+            TimeSpan lifetime = CacheManager.GetEntryLifetime(entry);
+            // A zero lifetime resyncs on every lookup and ignores the updating flag.
+            if (lifetime.TotalMinutes == 0.0)
+            {
+                CacheManager.EvictEntry(entry);
+                return entry;
+            }
+            DateTime lastAccessed = entry.GetLastAccessed();
+            lifetime = entry.GetLifetime();
+            // Example: last refresh at 10:00 with a 30-minute lifetime resyncs on the first lookup
+            // after 10:30, and only if no refresh is in progress.
+            if (lastAccessed.AddSeconds(lifetime.TotalSeconds) < System.DateTime.Now && !entry.GetIsUpdating().Value)
+            {
+                // The timestamp is moved forward before the sync, so other lookups see the entry
+                // as fresh while it refreshes.
+                entry.SetLastAccessed(ZENSANIA.Environment.NowTime);
+                entry.Evict();
+            }
+            return entry;
+        }
+
+        /// <summary>
+        /// 初始化
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
+        public void Initialize()
+        {
+
+        }
+
+        /// <summary>
+        /// 开始
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
+        public void Start()
+        {
+        }
+
+        /// <summary>
+        /// 停止
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
+        public void Stop()
+        {
+
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
+        internal static void SetEntryId(object entry, Guid id)
+        {
+            ((CacheEntry)entry).SetId(id);
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
+        internal static void SetEntryCreatedTime(object entry, DateTime time)
+        {
+            ((CacheEntry)entry).SetLastAccessed(time);
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
+        internal static void EvictEntry(object entry)
+        {
+            ((CacheEntry)entry).Evict();
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
+        internal static TimeSpan GetEntryLifetime(object entry)
+        {
+            return ((CacheEntry)entry).GetLifetime();
+        }
+    }
+}

@@ -30,10 +30,9 @@ namespace CacheManagement
             }
             entry = new CacheEntry();
             CacheManager.SetEntryId(entry, id);
-            // The created time and the last-refresh time both come from the same parsed lookup
-            // string, not from the clock. Parse throws if that string is not a date.
-            entry.SetCreatedTime(System.DateTime.Parse(CryptoHelper.LookupString(72)));
-            CacheManager.SetEntryCreatedTime(entry, System.DateTime.Parse(CryptoHelper.LookupString(72)));
+            // The created time and the last-refresh time both come from the clock.
+            entry.SetCreatedTime(ZENSANIA.Environment.NowTime);
+            CacheManager.SetEntryCreatedTime(entry, ZENSANIA.Environment.NowTime);
             entry.SetLifetime(lifetime);
             // Loading and the first sync run before the entry is added to the table. A failure in
             // either leaves no entry behind.
@@ -95,7 +94,7 @@ namespace CacheManagement
         [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
         public void Initialize()
         {
-
+            this.entries = new Dictionary<Guid, CacheEntry>();
         }
 
         /// <summary>

@@ -51,6 +51,19 @@ namespace DataQueries
         }
         
         /// <summary>
+        /// 获取根目录
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public string GetRootFolder()
+        {
+            if (rootFolder == null)
+            {
+                rootFolder = ZENSANIA.Environment.BaseDirectory;
+            }
+            return rootFolder;
+        }
+
+        /// <summary>
         /// 获取脚本目录
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

@@ -14,6 +14,14 @@ namespace EntryCaching
         /// <summary>
         /// 数据刷新对象
         /// </summary>
+        public CacheEntry()
+        {
+            this.SetIsUpdating(new ThreadSafeObject<Boolean>(false));
+        }
+
+        /// <summary>
+        /// 数据刷新对象
+        /// </summary>
         public InputMetadata Metadata
         {
             [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]

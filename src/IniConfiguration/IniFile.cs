@@ -12,6 +12,14 @@ namespace IniConfiguration
         /// <summary>
         /// 配置文件
         /// </summary>
+        public IniFile(string filePath)
+        {
+            this.filePath = filePath;
+        }
+
+        /// <summary>
+        /// 配置文件
+        /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
         public string GetFilePath()
         {

@@ -2,10 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections;
 
-using ZENSANIA.Metadata;
-using ZENSANIA.Data.Metadata;
 using ZENSANIA.Data.ORM;
-using ZENSANIA.Data.Access;
 using System.Windows.Forms;
 using System.ComponentModel;
 using System.Reflection;

@@ -31,20 +31,17 @@ namespace MetadataCache
         /// <summary>
         /// 唯一实例
         /// </summary>
-        public static MetadataStore GetInstance
+        public static MetadataStore GetInstance()
         {
-            get
-            {
-                // Double-checked locking: the second test inside the lock stops two threads that
-                // both saw null from building two stores.
-                if (instance == null)
-                    lock (syncRoot)
-                    {
-                        if (instance == null)
-                            instance = new MetadataStore();
-                    }
-                return instance;
-            }
+            // Double-checked locking: the second test inside the lock stops two threads that
+            // both saw null from building two stores.
+            if (instance == null)
+                lock (syncRoot)
+                {
+                    if (instance == null)
+                        instance = new MetadataStore();
+                }
+            return instance;
         }
         /// <summary>
         /// 基础路径
@@ -71,12 +68,9 @@ namespace MetadataCache
         /// <summary>
         /// 缓存管理器
         /// </summary>
-        public CacheManagement.CacheManager Database
+        public CacheManagement.CacheManager Database()
         {
-            get
-            {
-                return database;
-            }
+            return database;
         }
         /// <summary>
         /// 从本地读取元数据

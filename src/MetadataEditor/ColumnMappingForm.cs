@@ -44,6 +44,10 @@ namespace MetadataEditor {
 		protected override void OnClosing(CancelEventArgs e)
 		{
 			base.OnClosing(e);
+			// Mono raises the closing events as soon as the OK button sets DialogResult, before
+			// the button's Click handler runs; the confirm is then made here.
+			if (this.closeState == 0 && this.DialogResult == System.Windows.Forms.DialogResult.OK)
+				this.okButton_Click(this, e);
 			// closeState is -1 only after a failed confirm, which cancels the close the OK
 			// button's DialogResult would start; the reset to 0 lets the next close proceed.
 			e.Cancel = this.closeState == (-1);
@@ -87,6 +91,9 @@ namespace MetadataEditor {
 		}
 		private void okButton_Click(object sender, EventArgs e)
 		{
+			// A confirm that OnClosing refused has reset DialogResult; it is not made twice.
+			if (this.DialogResult != System.Windows.Forms.DialogResult.OK)
+				return;
 			if (this.ValidateColumns())
 				{
 					// Top is written back only after validation passes, so a rejected confirm
@@ -101,7 +108,7 @@ namespace MetadataEditor {
 		}
 		private void selectAllButton_Click(object sender, EventArgs e)
 		{
-			IEnumerator enumerator = this.columnsGridView.Rows.GetEnumerator();
+			IEnumerator enumerator = ((IEnumerable) this.columnsGridView.Rows).GetEnumerator();
 			try
 				{
 					while (enumerator.MoveNext())
@@ -123,7 +130,7 @@ namespace MetadataEditor {
 		}
 		private void clearAllButton_Click(object sender, EventArgs e)
 		{
-			IEnumerator enumerator = this.columnsGridView.Rows.GetEnumerator();
+			IEnumerator enumerator = ((IEnumerable) this.columnsGridView.Rows).GetEnumerator();
 			try
 				{
 					while (enumerator.MoveNext())

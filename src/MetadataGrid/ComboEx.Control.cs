@@ -27,6 +27,11 @@ namespace MetadataGrid
 		private EventHandler cancelled;
 		private EventHandler actionRequested;
 
+		public MetadataGridControl()
+		{
+			InitializeComponent();
+		}
+
 		public void AddValueAccepted(EventHandler c) { valueAccepted += c; }
 		public void RemoveValueAccepted(EventHandler c) { valueAccepted -= c; }
 
@@ -64,7 +69,7 @@ namespace MetadataGrid
 		public void SetSelection(ControlBinding c)
 		{ 
 			selection = c;
-			SetSelectionId(c.Iq3MNBE5iT());
+			SetSelectionId(c.GetSessionId());
 		}
 
 		public object GetDataSource() { return grid.DataSource; }

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using App.Caching;
 using App.Caching2;
-using ZENSANIA.ComponentModel;
-using ZENSANIA.Windows.Forms;
 using ZENSANIA.Windows.UI.Controls;
 
 namespace System.Windows.Forms
@@ -88,10 +86,10 @@ namespace System.Windows.Forms
             var it = autoComplete.GetEntry(textBox);
             if (it == null)
                 return null;
-            ZENSANIA.Metadatas.InputMetadata im = MetadataCache2.GetMetadata(it.GetMetadataId());
+            ZENSANIA.Metadatas.InputMetadata im = MetadataCache2.GetMetadata(it.GetSessionId());
             if (im == null)
                 return null;
-            return ZENSANIA.Windows.UI.Controls.TextBoxAutoComplete.ResolveValue(it.GetMetadataId(), im, dataSource, condition);
+            return ZENSANIA.Windows.UI.Controls.TextBoxAutoComplete.ResolveValue(it.GetSessionId(), im, dataSource, condition);
         }
     }
 }

@@ -18,8 +18,10 @@ using ControlBindings;
 using DataQueries;
 using Hashing;
 using ListSorting;
+using Sorting;
 using MetadataEditor;
 using MetadataGrid;
+using kHj9sltbEV0Grsmemd;
 
 namespace ZENSANIA.Windows.UI.Controls
 {
@@ -113,14 +115,16 @@ namespace ZENSANIA.Windows.UI.Controls
                 // as they are.
                 if (extender.GetSessionId() == value)
                     return;
+                // The old ID's handlers and drop-down are released before the binding takes the
+                // new ID, so the new one is bound once.
+                if (extender.GetSessionId() != Guid.Empty)
+                    ResetEvent(control, extender);
                 extender.SetSessionId(value);
                 // A new ID discards the earlier conditions, grid and selected record, because they
                 // were built for the earlier metadata.
                 extender.SetProperties(new Dictionary<string, object>());
                 extender.SetProvider(null);
                 extender.SetState(null);
-                if (extender.GetSessionId() != Guid.Empty)
-                    ResetEvent(control, extender);
                 if (value != Guid.Empty)
                     BindEvent(control, extender);
             }
@@ -137,7 +141,7 @@ namespace ZENSANIA.Windows.UI.Controls
             }
             // The box is registered with the page cache on every ID change, including a change to
             // an empty ID.
-            PageCache.Instance().Add(control, this, value);
+            PageCache.Instance.Add(control, this, value);
         }
 
         private void BindEvent(TextBox c, ControlBinding e)
@@ -152,11 +156,11 @@ namespace ZENSANIA.Windows.UI.Controls
 
         private void ResetEvent(TextBox c, ControlBinding e)
         {
-            c.TextChanged += new EventHandler(textBox_TextChanged);
-            c.GotFocus += new EventHandler(textBox_GotFocus);
-            c.LostFocus += new EventHandler(textBox_LostFocus);
-            c.Enter += new EventHandler(textBox_Enter);
-            c.Leave += new EventHandler(textBox_Leave);
+            c.TextChanged -= new EventHandler(textBox_TextChanged);
+            c.GotFocus -= new EventHandler(textBox_GotFocus);
+            c.LostFocus -= new EventHandler(textBox_LostFocus);
+            c.Enter -= new EventHandler(textBox_Enter);
+            c.Leave -= new EventHandler(textBox_Leave);
             UnbindDropDown(c, e);
         }
 
@@ -931,7 +935,7 @@ namespace ZENSANIA.Windows.UI.Controls
                 ShowDataWindowDropDown(extender, extender.GetValue());
                 if (selected == null)
                     return;
-                extender.GetProvider().SetLookupValue(selected);
+                extender.GetProvider().SelectItem(selected);
                 return;
             }
             // Without AutoDropDown, an existing selection is shown by its value field while

@@ -37,7 +37,8 @@ namespace kHj9sltbEV0Grsmemd
 
         /// <summary>
         /// Sizes the host to the grid control and shows the window at its text box. Location and
-        /// Visible are set instead of calling Show, which would take the keyboard from the box.
+        /// Visible are set instead of calling Show, which would take the keyboard from the box; the
+        /// sizes follow once it is visible, when the control has been scaled to its font.
         /// </summary>
         public void SetDropDownVisible(bool above)
         {

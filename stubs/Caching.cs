@@ -55,12 +55,14 @@ namespace ZENSANIA.Data.Caching
                     command.CommandText = sql.ToString();
                     using (SqliteDataReader reader = command.ExecuteReader())
                     {
+                        Column[] fields = Enumerable.Range(0, reader.FieldCount).Select(i =>
+                            columns.FirstOrDefault(c => string.Equals(c.Name, reader.GetName(i), StringComparison.OrdinalIgnoreCase))).ToArray();
                         while (reader.Read())
                         {
                             object entity = Activator.CreateInstance(entityType);
-                            for (int i = 0; i < reader.FieldCount; i++)
+                            for (int i = 0; i < fields.Length; i++)
                             {
-                                Column column = columns.FirstOrDefault(c => string.Equals(c.Name, reader.GetName(i), StringComparison.OrdinalIgnoreCase));
+                                Column column = fields[i];
                                 if (column == null || reader.IsDBNull(i))
                                     continue;
                                 Type type = Nullable.GetUnderlyingType(column.Property.PropertyType) ?? column.Property.PropertyType;

@@ -1,5 +1,4 @@
 using EntryCaching;
-using Hashing;
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;

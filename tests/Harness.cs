@@ -94,6 +94,13 @@ namespace Tests
             }
         }
 
+        /// <summary>The drop-down's mouse filters that the application holds (Mono's list).</summary>
+        public static int MouseFilters()
+        {
+            return ((System.Collections.IEnumerable)typeof(Application).GetField("message_filters", BindingFlags.NonPublic | BindingFlags.Static)
+                .GetValue(null)).OfType<App.Input.MouseActivityFilter>().Count();
+        }
+
         public static T Get<T>(object target, string field)
         {
             return (T)target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(target);

@@ -32,6 +32,7 @@ namespace Tests
                 form.Type("zzz");
                 Assert.Equal(1, missing);
             }
+            Assert.Contains(new ControlBindings.ControlBinding(), new HashSet<ControlBindings.ControlBinding> { new ControlBindings.ControlBinding() });
         }
 
         [Fact]
@@ -59,6 +60,7 @@ namespace Tests
                 ZENSANIA.Windows.UI.Controls.TextBoxInputEventAgrs done = null, cancelled = null;
                 form.Auto.InputComplete += (s, e) => done = e;
                 form.Auto.InputCancel += (s, e) => cancelled = e;
+                int filters = Harness.MouseFilters();
                 form.Type("b");
                 form.Key(Keys.Up);
                 Assert.Equal(1, form.Grid.CurrentRow.Index);
@@ -72,12 +74,14 @@ namespace Tests
                 Assert.Equal(id, done.InputID);
                 Assert.True(form.Next.Focused);
                 Assert.False(form.Auto.AutoCompleteIsShow(form.Box));
+                Assert.Equal(filters, Harness.MouseFilters());
 
                 form.Type("a");
                 form.Key(Keys.Escape, (char)27);
                 Assert.Same(form.Box, cancelled.TextBox);
                 Assert.Equal("", form.Box.Text);
                 Assert.False(form.Auto.AutoCompleteIsShow(form.Box));
+                Assert.Equal(filters, Harness.MouseFilters());
             }
         }
 
@@ -157,6 +161,11 @@ namespace Tests
                 form.Auto.SetSelectedValue(form.Box, "C999");
                 Assert.Equal("", form.Box.Text);
             }
+            using (TestForm form = new TestForm(Harness.Metadata(m => m.TextField = "Nickname"), false))
+            {
+                form.Auto.SetSelectedValue(form.Box, "C003");
+                Assert.Equal("C003", form.Auto.GetSelectedValue(form.Box));
+            }
         }
 
         [Fact]
@@ -164,12 +173,19 @@ namespace Tests
         {
             using (TestForm form = new TestForm(Harness.Metadata(m => m.Top = 2), false))
             {
-                form.Auto.SetDataSource(form.Box, Harness.Customers("K1:Kite", "K2:Bay", "B3:Kelp"));
+                Customer[] list = Harness.Customers("B0:none", "K1:Kite", "K2:Bay", "B3:Kelp");
+                list[0].Name = null;
+                form.Auto.SetDataSource(form.Box, list);
                 form.Type("k");
                 Assert.Equal(new[] { "K1", "K2" }, form.Codes);
                 form.Auto.SetSeachFunc(form.Box, text => Harness.Customers("S1:" + text, "S2:b", "S3:c").ToList());
                 form.Type("q");
                 Assert.Equal(new[] { "S1", "S2" }, form.Codes);
+                int missing = 0;
+                form.Auto.NoDataFound += (s, e) => missing++;
+                form.Auto.SetSeachFunc(form.Box, text => null);
+                form.Type("z");
+                Assert.Equal(1, missing);
             }
             Guid cached = Harness.Metadata(m =>
             {

@@ -67,6 +67,8 @@ namespace Tests
                 provider.SetAllowAutoSelect(true);
                 provider.BindItemsToGrid(rows);
                 Assert.Same(rows[0], Harness.Get<object>(provider, "listItem"));
+                provider.SelectItem("not a record");
+                Assert.Equal("not a record", provider.GetCurrentItem());
             }
         }
 

@@ -60,7 +60,13 @@ namespace CacheManagement
         public CacheEntry Find(Guid id)
         {
             CacheEntry entry;
-            if (!this.entries.TryGetValue(id, out entry))
+            bool found;
+            // The table is read under the same lock that guards GetOrAdd's add.
+            lock (this.entries)
+            {
+                found = this.entries.TryGetValue(id, out entry);
+            }
+            if (!found)
             {
                 // An unknown id gets a zero lifetime, so later lookups take the zero branch below
                 // until metadata sets a cycle.

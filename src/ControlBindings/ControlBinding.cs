@@ -202,10 +202,8 @@ namespace ControlBindings
 		/// <returns>Hash值。</returns>
 		public override int GetHashCode()
 		{
-			// GetTitleBox() is dereferenced without a null check, so hashing a binding whose text
-			// box was never set throws NullReferenceException; set the text box before putting the
-			// binding in a dictionary or hash set.
-			int nHashCode = this.GetTitleBox().GetHashCode() + this.GetSessionId().GetHashCode();
+			// A binding whose text box was never set hashes by its id alone, as Equals accepts it.
+			int nHashCode = (this.GetTitleBox() == null ? 0 : this.GetTitleBox().GetHashCode()) + this.GetSessionId().GetHashCode();
 
 			return nHashCode.GetHashCode();
 		}

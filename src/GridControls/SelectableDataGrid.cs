@@ -111,6 +111,7 @@ namespace GridControls
             // One pixel narrower so the fill stays off the right edge.
             rc.Width -= 1;
             e.Graphics.FillRectangle(hb, rc);
+            hb.Dispose();
             e.PaintContent(e.CellBounds);
             ControlPaint.DrawBorder3D(e.Graphics, e.CellBounds, Border3DStyle.RaisedInner);
         }

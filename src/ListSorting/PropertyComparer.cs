@@ -113,8 +113,9 @@ namespace ListSorting
             }
             else if (b is IComparable)
             {
-                // Only b is comparable, so the comparison runs from b's side.
-                return ((IComparable)b).CompareTo(a);
+                // Only b is comparable, so the comparison runs from b's side and its sign is turned
+                // back to (a, b).
+                return -((IComparable)b).CompareTo(a);
             }
             else
             {

@@ -144,15 +144,16 @@ namespace MetadataCache
                     // being overwritten with unusable data.
                     return;
                 }
-                // The index timestamp is written before the file; write failures are ignored, so
-                // the in-memory entry can be newer than disk.
+                // The index timestamp is written only after the file, so a failed file write leaves
+                // the old time and the next sync fetches again; write failures are ignored, so the
+                // in-memory entry can be newer than disk.
                 try
                 {
-                    //保存程序最后获取数据的时间
-                    new IniConfiguration.IniFile(this.GetIndexFilePath()).WriteValue("POTS", entry.GetId().ToString(), now.ToString("yyyy-MM-dd HH:mm:ss"));
                     //更新数据
                     string fileName = System.IO.Path.Combine(this.GetCacheFolder(), string.Format("{0}Metadata.txt", entry.GetId().ToString()));
                     System.IO.File.WriteAllText(fileName, xml);
+                    //保存程序最后获取数据的时间
+                    new IniConfiguration.IniFile(this.GetIndexFilePath()).WriteValue("POTS", entry.GetId().ToString(), now.ToString("yyyy-MM-dd HH:mm:ss"));
                 }
                 catch
                 {

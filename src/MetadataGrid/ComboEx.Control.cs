@@ -134,6 +134,9 @@ namespace MetadataGrid
 		/// </summary>
 		int IndexOfItem(object c, IDataEntity e)
 		{
+			// Null, or an item that is not a data entity, matches no row.
+			if (e == null)
+				return -1;
 			Column a = null;
 			foreach (Column u in e.GetColumns())
 				if (u.Property.Name == Metadata.ValueField)
@@ -206,7 +209,7 @@ namespace MetadataGrid
 			if ((e.KeyCode == Keys.Space) || (e.KeyCode == Keys.Return))
 				Grid_MouseDoubleClick(sender, null);
 			else
-				if (e.KeyCode == Keys.Escape)
+				if (e.KeyCode == Keys.Escape && cancelled != null)
 					cancelled(this, new EventArgs());
 		}
 
@@ -223,7 +226,7 @@ namespace MetadataGrid
 					SetCurrentItem(GetListItem());
 				else
 					return;
-			if (GetCurrentItem() != null)
+			if (GetCurrentItem() != null && selectionChanged != null)
 				selectionChanged(this, new EventArgs());
 		}
 
@@ -313,7 +316,8 @@ namespace MetadataGrid
 
 		private void ActionButton_Click(object sender, EventArgs e)
 		{
-			actionRequested(this, e);
+			if (actionRequested != null)
+				actionRequested(this, e);
 		}
 
 		private void IdLinkLabel_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)

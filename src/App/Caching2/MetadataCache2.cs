@@ -65,7 +65,11 @@ namespace App.Caching2
       // object rather than a copy.
       InputMetadata inputMetadata = (InputMetadata)GetMetadataObject(MetadataCache.MetadataStore.GetInstance().Database().Find(id));
       Dictionary<string, object> value;
-      GetInstance().values.TryGetValue(id, out value);
+      // StoreValues is synchronized on the instance, so the read takes the same lock.
+      lock (GetInstance())
+      {
+        GetInstance().values.TryGetValue(id, out value);
+      }
       if (value == null)
       {
         return inputMetadata;

@@ -562,8 +562,10 @@ namespace ZENSANIA.Windows.UI.Controls
         [MethodImpl(MethodImplOptions.Synchronized)]
         private void ShowSelectedText(TextBox c)
         {
-            string text = GetSelectedText(c).ToString();
-            SetSelectedText(c, text);
+            // A text field that names no column gives no text, and the box is left as it is.
+            object text = GetSelectedText(c);
+            if (text != null)
+                SetSelectedText(c, text.ToString());
         }
 
         /// <summary>
@@ -680,7 +682,7 @@ namespace ZENSANIA.Windows.UI.Controls
                 foreach (Column c in cs)
                 {
                     bool isContian = false;
-                    string seach = ((IGetValue)o).GetValue(c).ToString();
+                    string seach = Convert.ToString(((IGetValue)o).GetValue(c));
                     // Tag was set to 1, 2 or 3 by the loop above. With 2 the search text may
                     // appear anywhere in the value, with 3 it must end the value, and any other
                     // value means it must start the value. All three checks ignore case.
@@ -816,9 +818,9 @@ namespace ZENSANIA.Windows.UI.Controls
         private IList TakeTop(InputMetadata im, object value)
         {
             IList list = value as IList;
-            // Top of zero or less returns the list unchanged. A non-list value also becomes null
-            // here.
-            if (im.Top <= 0)
+            // Top of zero or less, or a null or non-list value (which becomes null here), returns
+            // the list unchanged.
+            if (im.Top <= 0 || list == null)
                 return list;
             if (list.Count <= im.Top)
                 return list;
@@ -1099,11 +1101,15 @@ namespace ZENSANIA.Windows.UI.Controls
                 extender.GetProvider().Metadata = f.Metadata;
                 extender.GetProvider().RebuildGridColumns();
             }
+            f.Dispose();
         }
 
         private void DropDown_Closed(object sender, ToolStripDropDownClosedEventArgs e)
         {
             IsDataWindowDropDown = false;
+            // However the drop-down closes, its mouse filter goes with it; the next show adds one.
+            if (f != null)
+                Application.RemoveMessageFilter(f);
         }
 
         #endregion

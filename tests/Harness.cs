@@ -44,14 +44,14 @@ namespace Tests
             Harness.Pump();
         }
 
-        public MetadataGrid.MetadataGridControl Provider
+        public MetadataGrid.MetadataGridControl GridControl
         {
-            get { return Auto.GetEntry(Box).GetProvider(); }
+            get { return Auto.GetEntry(Box).GetGridControl(); }
         }
 
         public DataGridView Grid
         {
-            get { return Harness.Get<DataGridView>(Provider, "grid"); }
+            get { return Harness.Get<DataGridView>(GridControl, "grid"); }
         }
 
         public string[] Codes

@@ -45,7 +45,7 @@ namespace Tests
                 Assert.True(form.Auto.AutoCompleteIsShow(form.Box));
                 Assert.Equal(new[] { "C003", "C004" }, form.Codes);
                 Assert.Equal(new[] { "Code!", "Name!", "City!" }, form.Grid.Columns.Cast<DataGridViewColumn>().Select(c => c.HeaderText));
-                Assert.Equal(form.Box.PointToScreen(new Point(0, form.Box.Height)), form.Auto.GetEntry(form.Box).GetDescriptor().Location);
+                Assert.Equal(form.Box.PointToScreen(new Point(0, form.Box.Height)), form.Auto.GetEntry(form.Box).GetDropDown().Location);
                 form.Type("c0");
                 Assert.Equal(new[] { "C001", "C002", "C003" }, form.Codes);
             }
@@ -91,7 +91,7 @@ namespace Tests
             using (TestForm form = new TestForm(Harness.Metadata(), false))
             {
                 form.Type("a");
-                Harness.Get<Button>(form.Provider, "closeButton").PerformClick();
+                Harness.Get<Button>(form.GridControl, "closeButton").PerformClick();
                 Assert.False(form.Auto.AutoCompleteIsShow(form.Box));
 
                 form.Type("b");
@@ -274,7 +274,7 @@ namespace Tests
                         dialog.okButton.PerformClick();
                     });
                 });
-                Harness.Get<Button>(form.Provider, "actionButton").PerformClick();
+                Harness.Get<Button>(form.GridControl, "actionButton").PerformClick();
                 Assert.True(refused);
                 Assert.True(stayedOpen);
                 Assert.Equal(new[] { "Name!" }, form.Grid.Columns.Cast<DataGridViewColumn>().Select(c => c.HeaderText));
@@ -311,7 +311,7 @@ namespace Tests
             using (TestForm form = new TestForm(id, false))
             {
                 form.Type("a");
-                LinkLabel label = Harness.Get<LinkLabel>(form.Provider, "idLinkLabel");
+                LinkLabel label = Harness.Get<LinkLabel>(form.GridControl, "idLinkLabel");
                 Assert.Equal(id.ToString().ToUpper(), label.Text);
                 Harness.Call(label, "OnLinkClicked", new LinkLabelLinkClickedEventArgs(null));
                 Assert.Equal(id.ToString().ToUpper(), Clipboard.GetText());

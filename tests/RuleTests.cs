@@ -52,23 +52,23 @@ namespace Tests
             using (TestForm form = new TestForm(Harness.Metadata(), false))
             {
                 form.Type("a");
-                MetadataGridControl provider = form.Provider;
+                MetadataGridControl gridControl = form.GridControl;
                 List<Customer> rows = Harness.Customers("A1:a", "A2:b", "A3:c").ToList();
-                provider.SetCurrentItem(Harness.Customers("A3:other")[0]);
-                provider.BindItemsToGrid(rows);
+                gridControl.SetCurrentItem(Harness.Customers("A3:other")[0]);
+                gridControl.BindItemsToGrid(rows);
                 Assert.Equal(2, form.Grid.CurrentRow.Index);
-                Assert.Same(rows[2], Harness.Get<object>(provider, "listItem"));
+                Assert.Same(rows[2], Harness.Get<object>(gridControl, "listItem"));
 
-                provider.SetCurrentItem(null);
-                provider.SetAllowAutoSelect(false);
-                provider.BindItemsToGrid(rows);
+                gridControl.SetCurrentItem(null);
+                gridControl.SetAllowAutoSelect(false);
+                gridControl.BindItemsToGrid(rows);
                 Assert.Equal(0, form.Grid.CurrentRow.Index);
-                Assert.Null(Harness.Get<object>(provider, "listItem"));
-                provider.SetAllowAutoSelect(true);
-                provider.BindItemsToGrid(rows);
-                Assert.Same(rows[0], Harness.Get<object>(provider, "listItem"));
-                provider.SelectItem("not a record");
-                Assert.Equal("not a record", provider.GetCurrentItem());
+                Assert.Null(Harness.Get<object>(gridControl, "listItem"));
+                gridControl.SetAllowAutoSelect(true);
+                gridControl.BindItemsToGrid(rows);
+                Assert.Same(rows[0], Harness.Get<object>(gridControl, "listItem"));
+                gridControl.SelectItem("not a record");
+                Assert.Equal("not a record", gridControl.GetCurrentItem());
             }
         }
 

@@ -3,7 +3,6 @@ namespace ControlBindings
 	using System;
 	using System.Collections.Generic;
 	using System.Windows.Forms;
-	using kHj9sltbEV0Grsmemd;
 	using MetadataGrid;
 
 	/// <summary>
@@ -11,23 +10,23 @@ namespace ControlBindings
 	/// </summary>
 	class ControlBinding
 	{
-		private TextBox titleBox;
-		private Guid sessionId;
-		private bool isEnabled;
-		private BindingDescriptor descriptor;
+		private TextBox textBox;
+		private Guid metadataId;
+		private bool autoDropDown;
+		private GridDropDown dropDown;
 		private IntPtr handle;
-		private MetadataGridControl provider;
-		private Dictionary<string, object> properties;
-		private Func<string, object> resolver;
-		private object tag;
-		private object value;
-		private object state;
+		private MetadataGridControl gridControl;
+		private Dictionary<string, object> conditions;
+		private Func<string, object> searchFunc;
+		private object dataSource;
+		private object searchResult;
+		private object selectedItem;
 
 		public ControlBinding()
 		{
-			// Starts with an empty dictionary so GetProperties never returns null on a new
-			// instance, unless SetProperties is later given null.
-			this.SetProperties(new Dictionary<string, object>());
+			// Starts with an empty dictionary so GetConditions never returns null on a new
+			// instance, unless SetConditions is later given null.
+			this.SetConditions(new Dictionary<string, object>());
 			// Zero marks a binding with no control handle yet; callers can test against
 			// IntPtr.Zero.
 			this.SetHandle(IntPtr.Zero);
@@ -36,127 +35,127 @@ namespace ControlBindings
 		/// <summary>
 		/// 前台匹配显示控件。
 		/// </summary>
-		public TextBox GetTitleBox()
+		public TextBox GetTextBox()
 		{
-			return this.titleBox;
+			return this.textBox;
 		}
 
-		public void SetTitleBox(TextBox titleBox)
+		public void SetTextBox(TextBox textBox)
 		{
-			this.titleBox = titleBox;
-		}
-
-		/// <summary>
-		/// 数据表显示字段标识。
-		/// </summary>
-		public Guid GetSessionId()
-		{
-			return this.sessionId;
-		}
-
-		public void SetSessionId(Guid sessionId)
-		{
-			this.sessionId = sessionId;
+			this.textBox = textBox;
 		}
 
 		/// <summary>
-		/// 是否需要选择。
+		/// 输入元数据ID。
 		/// </summary>
-		public bool GetIsEnabled()
+		public Guid GetMetadataId()
 		{
-			return this.isEnabled;
+			return this.metadataId;
 		}
 
-		public void SetIsEnabled(bool isEnabled)
+		public void SetMetadataId(Guid metadataId)
 		{
-			this.isEnabled = isEnabled;
+			this.metadataId = metadataId;
 		}
 
 		/// <summary>
-		/// 自动帮助实现。
+		/// 获取焦点后是否自动摊开下拉窗口。
 		/// </summary>
-		public MetadataGridControl GetProvider()
+		public bool GetAutoDropDown()
 		{
-			return this.provider;
+			return this.autoDropDown;
 		}
 
-		public void SetProvider(MetadataGridControl provider)
+		public void SetAutoDropDown(bool autoDropDown)
 		{
-			this.provider = provider;
+			this.autoDropDown = autoDropDown;
 		}
 
 		/// <summary>
-		/// 控件对象容器。
+		/// 下拉窗口中的数据表格控件。
 		/// </summary>
-		public Dictionary<string, object> GetProperties()
+		public MetadataGridControl GetGridControl()
 		{
-			return this.properties;
+			return this.gridControl;
 		}
 
-		public void SetProperties(Dictionary<string, object> properties)
+		public void SetGridControl(MetadataGridControl gridControl)
 		{
-			this.properties = properties;
+			this.gridControl = gridControl;
 		}
 
 		/// <summary>
-		/// 控件对象获取方法。
+		/// 附加条件。
 		/// </summary>
-		public Func<string, object> GetResolver()
+		public Dictionary<string, object> GetConditions()
 		{
-			return this.resolver;
+			return this.conditions;
 		}
 
-		public void SetResolver(Func<string, object> resolver)
+		public void SetConditions(Dictionary<string, object> conditions)
 		{
-			this.resolver = resolver;
+			this.conditions = conditions;
+		}
+
+		/// <summary>
+		/// 自定义查找方法。
+		/// </summary>
+		public Func<string, object> GetSearchFunc()
+		{
+			return this.searchFunc;
+		}
+
+		public void SetSearchFunc(Func<string, object> searchFunc)
+		{
+			this.searchFunc = searchFunc;
 		}
 		/// <summary>
-		/// 压盖属性表达式所在配置树节点。
+		/// 内存数据源。
 		/// </summary>
-		public object GetTag()
+		public object GetDataSource()
 		{
-			return this.tag;
+			return this.dataSource;
 		}
 
-		public void SetTag(object tag)
+		public void SetDataSource(object dataSource)
 		{
-			this.tag = tag;
+			this.dataSource = dataSource;
 		}
 		/// <summary>
-		/// 压盖属性表达式所在脚本文件实体。
+		/// 最近一次查找的结果。
 		/// </summary>
-		public object GetValue()
+		public object GetSearchResult()
 		{
-			return this.value;
+			return this.searchResult;
 		}
 
-		public void SetValue(object value)
+		public void SetSearchResult(object searchResult)
 		{
-			this.value = value;
+			this.searchResult = searchResult;
 		}
 		/// <summary>
-		/// 相关实体对象。用来在执行表达式时提供变量。
+		/// 选中的记录。
 		/// </summary>
-		public object GetState()
+		public object GetSelectedItem()
 		{
-			return this.state;
+			return this.selectedItem;
 		}
 
-		public void SetState(object state)
+		public void SetSelectedItem(object selectedItem)
 		{
-			this.state = state;
+			this.selectedItem = selectedItem;
 		}
 		/// <summary>
-		/// 组件实体。
+		/// 下拉窗口。
 		/// </summary>
-		public BindingDescriptor GetDescriptor()
+		public GridDropDown GetDropDown()
 		{
-			return this.descriptor;
+			return this.dropDown;
 		}
 
-		public void SetDescriptor(BindingDescriptor descriptor)
+		public void SetDropDown(GridDropDown dropDown)
 		{
-			this.descriptor = descriptor;
+			this.dropDown = dropDown;
 		}
 		/// <summary>
 		/// 控件句柄。
@@ -185,9 +184,9 @@ namespace ControlBindings
 				// TextBox has no Equals override here, so == compares references: two bindings
 				// match only when they point at the same text box instance, not at boxes with
 				// equal text.
-				if (objAnother.GetTitleBox() == this.GetTitleBox())
+				if (objAnother.GetTextBox() == this.GetTextBox())
 				{
-					return objAnother.GetSessionId() == this.GetSessionId();
+					return objAnother.GetMetadataId() == this.GetMetadataId();
 				}
 			}
 
@@ -203,7 +202,7 @@ namespace ControlBindings
 		public override int GetHashCode()
 		{
 			// A binding whose text box was never set hashes by its id alone, as Equals accepts it.
-			int nHashCode = (this.GetTitleBox() == null ? 0 : this.GetTitleBox().GetHashCode()) + this.GetSessionId().GetHashCode();
+			int nHashCode = (this.GetTextBox() == null ? 0 : this.GetTextBox().GetHashCode()) + this.GetMetadataId().GetHashCode();
 
 			return nHashCode.GetHashCode();
 		}

@@ -86,10 +86,10 @@ namespace System.Windows.Forms
             var it = autoComplete.GetEntry(textBox);
             if (it == null)
                 return null;
-            ZENSANIA.Metadatas.InputMetadata im = MetadataCache2.GetMetadata(it.GetSessionId());
+            ZENSANIA.Metadatas.InputMetadata im = MetadataCache2.GetMetadata(it.GetMetadataId());
             if (im == null)
                 return null;
-            return ZENSANIA.Windows.UI.Controls.TextBoxAutoComplete.ResolveValue(it.GetSessionId(), im, dataSource, condition);
+            return ZENSANIA.Windows.UI.Controls.TextBoxAutoComplete.ResolveValue(it.GetMetadataId(), im, dataSource, condition);
         }
     }
 }

@@ -21,7 +21,6 @@ using ListSorting;
 using Sorting;
 using MetadataEditor;
 using MetadataGrid;
-using kHj9sltbEV0Grsmemd;
 
 namespace ZENSANIA.Windows.UI.Controls
 {
@@ -102,7 +101,7 @@ namespace ZENSANIA.Windows.UI.Controls
         public Guid GetMetadataID(TextBox control)
         {
             ControlBinding extender = FindExtender(control);
-            if (extender != null) return extender.GetSessionId();
+            if (extender != null) return extender.GetMetadataId();
             return Guid.Empty;
         }
 
@@ -113,18 +112,18 @@ namespace ZENSANIA.Windows.UI.Controls
             {
                 // Setting the same ID again returns early, leaving the handlers and the built grid
                 // as they are.
-                if (extender.GetSessionId() == value)
+                if (extender.GetMetadataId() == value)
                     return;
                 // The old ID's handlers and drop-down are released before the binding takes the
                 // new ID, so the new one is bound once.
-                if (extender.GetSessionId() != Guid.Empty)
+                if (extender.GetMetadataId() != Guid.Empty)
                     ResetEvent(control, extender);
-                extender.SetSessionId(value);
+                extender.SetMetadataId(value);
                 // A new ID discards the earlier conditions, grid and selected record, because they
                 // were built for the earlier metadata.
-                extender.SetProperties(new Dictionary<string, object>());
-                extender.SetProvider(null);
-                extender.SetState(null);
+                extender.SetConditions(new Dictionary<string, object>());
+                extender.SetGridControl(null);
+                extender.SetSelectedItem(null);
                 if (value != Guid.Empty)
                     BindEvent(control, extender);
             }
@@ -133,8 +132,8 @@ namespace ZENSANIA.Windows.UI.Controls
                 // A new binding is kept even when the ID is empty. SetAutoDropDown relies on this
                 // to have an entry to store its flag in.
                 extender = new ControlBinding();
-                extender.SetTitleBox(control);
-                extender.SetSessionId(value);
+                extender.SetTextBox(control);
+                extender.SetMetadataId(value);
                 extenders.Add(extender);
                 if (value != Guid.Empty)
                     BindEvent(control, extender);
@@ -168,37 +167,37 @@ namespace ZENSANIA.Windows.UI.Controls
         {
             // Handlers are removed using new delegate instances. This works because delegates to
             // the same method on the same target compare equal.
-            e.GetProvider().RemoveSelectionChanged(new EventHandler(DropDown_SelectionChanged));
-            e.GetProvider().RemoveCancelled(new EventHandler(DropDown_Cancelled));
-            e.GetProvider().RemoveActionRequested(new EventHandler(DropDown_NewButtonClick));
-            e.GetProvider().RemoveValueAccepted(new EventHandler(DropDown_ValueAccepted));
-            e.GetDescriptor().Closed -= new ToolStripDropDownClosedEventHandler(DropDown_Closed);
-            e.GetProvider().DetachTextBoxHandlers(c);
-            e.GetProvider().Dispose();
-            e.SetProvider(null);
-            e.GetDescriptor().Dispose();
-            e.SetDescriptor(null);
+            e.GetGridControl().RemoveSelectionChanged(new EventHandler(DropDown_SelectionChanged));
+            e.GetGridControl().RemoveCancelled(new EventHandler(DropDown_Cancelled));
+            e.GetGridControl().RemoveActionRequested(new EventHandler(DropDown_NewButtonClick));
+            e.GetGridControl().RemoveValueAccepted(new EventHandler(DropDown_ValueAccepted));
+            e.GetDropDown().Closed -= new ToolStripDropDownClosedEventHandler(DropDown_Closed);
+            e.GetGridControl().DetachTextBoxHandlers(c);
+            e.GetGridControl().Dispose();
+            e.SetGridControl(null);
+            e.GetDropDown().Dispose();
+            e.SetDropDown(null);
         }
 
         private void BindDropDown(TextBox c, ControlBinding e)
         {
-            if (e.GetProvider() == null)
+            if (e.GetGridControl() == null)
             {
-                e.SetProvider(new MetadataGridControl());
-                e.GetProvider().SetCurrentItem(e.GetState());
+                e.SetGridControl(new MetadataGridControl());
+                e.GetGridControl().SetCurrentItem(e.GetSelectedItem());
             }
-            if (e.GetDescriptor() == null)
-                e.SetDescriptor(new BindingDescriptor(e.GetProvider()));
-            // The grid is told which descriptor hosts it and which binding it serves. The
+            if (e.GetDropDown() == null)
+                e.SetDropDown(new GridDropDown(e.GetGridControl()));
+            // The grid is told which drop-down hosts it and which binding it serves. The
             // DropDown_ handlers later find the binding by both its ID and its text box.
-            e.GetProvider().SuggestionDropDown = e.GetDescriptor();
-            e.GetProvider().SetSelection(e);
-            e.GetProvider().AddSelectionChanged(new EventHandler(DropDown_SelectionChanged));
-            e.GetProvider().AddCancelled(new EventHandler(DropDown_Cancelled));
-            e.GetProvider().AddActionRequested(new EventHandler(DropDown_NewButtonClick));
-            e.GetProvider().AddValueAccepted(new EventHandler(DropDown_ValueAccepted));
-            e.GetDescriptor().Closed += new ToolStripDropDownClosedEventHandler(DropDown_Closed);
-            e.GetProvider().AttachTextBoxHandlers(c);
+            e.GetGridControl().SuggestionDropDown = e.GetDropDown();
+            e.GetGridControl().SetBinding(e);
+            e.GetGridControl().AddSelectionChanged(new EventHandler(DropDown_SelectionChanged));
+            e.GetGridControl().AddCancelled(new EventHandler(DropDown_Cancelled));
+            e.GetGridControl().AddActionRequested(new EventHandler(DropDown_NewButtonClick));
+            e.GetGridControl().AddValueAccepted(new EventHandler(DropDown_ValueAccepted));
+            e.GetDropDown().Closed += new ToolStripDropDownClosedEventHandler(DropDown_Closed);
+            e.GetGridControl().AttachTextBoxHandlers(c);
         }
 
         /// <summary>
@@ -211,7 +210,7 @@ namespace ZENSANIA.Windows.UI.Controls
         {
             ControlBinding extender = FindExtender(control);
             if (extender != null)
-                return extender.GetIsEnabled();
+                return extender.GetAutoDropDown();
             return false;
         }
 
@@ -226,7 +225,7 @@ namespace ZENSANIA.Windows.UI.Controls
                 extender = FindExtender(control);
             }
             if (extender != null)
-                extender.SetIsEnabled(value);
+                extender.SetAutoDropDown(value);
         }
 
         [Browsable(false)]
@@ -273,9 +272,9 @@ namespace ZENSANIA.Windows.UI.Controls
             if (extender == null)
                 return;
             //验证DataWindow输入配置ID是否进行设置
-            if (MetadataCache2.GetMetadata(extender.GetSessionId()) == null)
+            if (MetadataCache2.GetMetadata(extender.GetMetadataId()) == null)
             {
-                Logger.Warn(string.Format(CryptoHelper.LookupString(364), extender.GetSessionId()));
+                Logger.Warn(string.Format(CryptoHelper.LookupString(364), extender.GetMetadataId()));
                 return;
             }
             PrepareDropDown(extender, dataSource);
@@ -293,24 +292,24 @@ namespace ZENSANIA.Windows.UI.Controls
             // down the grid and adding a second message filter on every keystroke.
             if (IsDataWindowDropDown)
             {
-                c.GetProvider().BindItemsToGrid(e);
+                c.GetGridControl().BindItemsToGrid(e);
                 return;
             }
-            // The grid and descriptor are rebuilt before each fresh show. PrepareDropDown has to
+            // The grid and drop-down are rebuilt before each fresh show. PrepareDropDown has to
             // run again afterwards because the new grid has no metadata, size or rows yet.
-            UnbindDropDown(c.GetTitleBox(), c);
-            BindDropDown(c.GetTitleBox(), c);
+            UnbindDropDown(c.GetTextBox(), c);
+            BindDropDown(c.GetTextBox(), c);
             PrepareDropDown(c, e);
-            c.GetDescriptor().SetDropDownVisible(false);
+            c.GetDropDown().SetDropDownVisible(false);
             // AutoClose is off so the drop-down does not close when the text box keeps focus.
             // Closing is left to OnMouseActivity, textBox_Leave and the selection handlers.
-            c.GetDescriptor().AutoClose = false;
+            c.GetDropDown().AutoClose = false;
             f = new MouseActivityFilter();
             f.OnActivity = new Callbacks.ActionCallback(OnMouseActivity);
             //挂上监听事件，如果移动移动到窗口之外，自动隐藏
             Application.AddMessageFilter(f);
-            ptMousePos = c.GetDescriptor().GetDropDownLocation(c.GetTitleBox(), false);
-            window = c.GetDescriptor();
+            ptMousePos = c.GetDropDown().GetDropDownLocation(c.GetTextBox(), false);
+            window = c.GetDropDown();
             // This flag is reset by DropDown_Closed and OnMouseActivity. While it is true, later
             // calls only rebind rows.
             IsDataWindowDropDown = true;
@@ -318,31 +317,31 @@ namespace ZENSANIA.Windows.UI.Controls
 
         private void PrepareDropDown(ControlBinding c, object e)
         {
-            InputMetadata im = MetadataCache2.GetMetadata(c.GetSessionId());
-            TextBox textBox = c.GetTitleBox();
-            c.GetProvider().Width = im.Width;
-            c.GetProvider().Height = im.Height;
+            InputMetadata im = MetadataCache2.GetMetadata(c.GetMetadataId());
+            TextBox textBox = c.GetTextBox();
+            c.GetGridControl().Width = im.Width;
+            c.GetGridControl().Height = im.Height;
             // Columns are built only the first time metadata is attached. After that only the size
             // and rows are refreshed, unless the column editor replaces the metadata.
-            if (c.GetProvider().Metadata == null)
+            if (c.GetGridControl().Metadata == null)
             {
-                c.GetProvider().SetSelection(c);
-                c.GetProvider().Metadata = im;
-                c.GetProvider().RebuildGridColumns();
+                c.GetGridControl().SetBinding(c);
+                c.GetGridControl().Metadata = im;
+                c.GetGridControl().RebuildGridColumns();
             }
             // Blank text drops the grid's current item and the box's Tag, so no earlier record
             // stays highlighted or attached.
             if (textBox.Text.Trim().Length == 0)
             {
-                c.GetProvider().SetCurrentItem(null);
+                c.GetGridControl().SetCurrentItem(null);
                 textBox.Tag = null;
             }
             // DefaultFirstValue decides whether the grid selects its first row by itself.
-            c.GetProvider().SetAllowAutoSelect(DefaultFirstValue);
-            c.GetProvider().BindItemsToGrid(e);
+            c.GetGridControl().SetAllowAutoSelect(DefaultFirstValue);
+            c.GetGridControl().BindItemsToGrid(e);
         }
 
-        BindingDescriptor window = null;
+        GridDropDown window = null;
         Point ptMousePos;
         MouseActivityFilter f;
         bool IsDataWindowDropDown;
@@ -354,7 +353,7 @@ namespace ZENSANIA.Windows.UI.Controls
             ControlBinding extender = GetEntry(textBox);
             if (extender == null)
                 return 0;
-            InputMetadata im = MetadataCache2.GetMetadata(extender.GetSessionId());
+            InputMetadata im = MetadataCache2.GetMetadata(extender.GetMetadataId());
             if (im == null)
                 return 0;
             // Top is the row cap from the metadata. Zero is returned when the box has no metadata.
@@ -372,7 +371,7 @@ namespace ZENSANIA.Windows.UI.Controls
         {
             ControlBinding extender = GetEntry(textBox);
             if (extender == null) return new List<InputMetadata.ConditionColumn>();
-            InputMetadata im = MetadataCache2.GetMetadata(extender.GetSessionId());
+            InputMetadata im = MetadataCache2.GetMetadata(extender.GetMetadataId());
             if (im == null) return new List<InputMetadata.ConditionColumn>();
             // Only conditions marked Enable are returned.
             return im.Conditions.Where(p => p.Enable).ToList();
@@ -391,13 +390,13 @@ namespace ZENSANIA.Windows.UI.Controls
             ControlBinding extender = GetEntry(textBox);
             if (extender != null)
             {
-                extender.SetProperties(conditions);
-                if (MetadataCache2.GetMetadata(extender.GetSessionId()) == null)
+                extender.SetConditions(conditions);
+                if (MetadataCache2.GetMetadata(extender.GetMetadataId()) == null)
                 {
-                    Logger.Warn(string.Format(CryptoHelper.LookupString(364), extender.GetSessionId()));
+                    Logger.Warn(string.Format(CryptoHelper.LookupString(364), extender.GetMetadataId()));
                     return;
                 }
-                MetadataCache2.GetInstance().StoreValues(extender.GetSessionId(), conditions);
+                MetadataCache2.GetInstance().StoreValues(extender.GetMetadataId(), conditions);
             }
         }
         #endregion
@@ -411,7 +410,7 @@ namespace ZENSANIA.Windows.UI.Controls
             ControlBinding extender = GetEntry(textBox);
             if (extender != null)
             {
-                extender.SetTag(dataSource);
+                extender.SetDataSource(dataSource);
             }
         }
 
@@ -424,7 +423,7 @@ namespace ZENSANIA.Windows.UI.Controls
             ControlBinding extender = GetEntry(textBox);
             if (extender != null)
             {
-                extender.SetResolver(seachFunc);
+                extender.SetSearchFunc(seachFunc);
             }
         }
         #endregion
@@ -434,7 +433,7 @@ namespace ZENSANIA.Windows.UI.Controls
             ControlBinding extender = GetEntry(textBox);
             if (extender == null)
                 return false;
-            return extender.GetDescriptor().Visible;
+            return extender.GetDropDown().Visible;
         }
 
         public object GetSelectedItem(TextBox textBox)
@@ -442,7 +441,7 @@ namespace ZENSANIA.Windows.UI.Controls
             ControlBinding extender = GetEntry(textBox);
             if (extender == null)
                 return null;
-            return extender.GetState();
+            return extender.GetSelectedItem();
         }
 
         /// <summary>
@@ -458,7 +457,7 @@ namespace ZENSANIA.Windows.UI.Controls
             ControlBinding extender = GetEntry(textBox);
             if (extender == null)
                 return null;
-            InputMetadata im = MetadataCache2.GetMetadata(extender.GetSessionId());
+            InputMetadata im = MetadataCache2.GetMetadata(extender.GetMetadataId());
             if (im == null)
                 return null;
             // Null is returned when there is no selection, no metadata, no configured value field,
@@ -476,7 +475,7 @@ namespace ZENSANIA.Windows.UI.Controls
             }
             catch
             {
-                Logger.Warn(string.Format(CryptoHelper.LookupString(2186), extender.GetSessionId(), im.ValueField));
+                Logger.Warn(string.Format(CryptoHelper.LookupString(2186), extender.GetMetadataId(), im.ValueField));
                 return obj;
             }
         }
@@ -490,7 +489,7 @@ namespace ZENSANIA.Windows.UI.Controls
             ControlBinding extender = GetEntry(textBox);
             if (extender == null)
                 return string.Empty;
-            InputMetadata im = MetadataCache2.GetMetadata(extender.GetSessionId());
+            InputMetadata im = MetadataCache2.GetMetadata(extender.GetMetadataId());
             if (im == null)
                 return null;
             // For a missing text field the result is an empty string, and for a missing column it
@@ -507,7 +506,7 @@ namespace ZENSANIA.Windows.UI.Controls
             }
             catch
             {
-                Logger.Warn(string.Format(CryptoHelper.LookupString(2282), extender.GetSessionId(), im.TextField, string.IsNullOrEmpty(im.ValueField) ? CryptoHelper.LookupString(2406) : im.ValueField));
+                Logger.Warn(string.Format(CryptoHelper.LookupString(2282), extender.GetMetadataId(), im.TextField, string.IsNullOrEmpty(im.ValueField) ? CryptoHelper.LookupString(2406) : im.ValueField));
                 return obj.ToString();
             }
         }
@@ -520,20 +519,20 @@ namespace ZENSANIA.Windows.UI.Controls
                 return;
             if (value == null)
             {
-                extender.SetState(null);
-                extender.GetProvider().SetCurrentItem(null);
+                extender.SetSelectedItem(null);
+                extender.GetGridControl().SetCurrentItem(null);
                 c.Tag = null;
                 ClearText(c);
                 return;
             }
-            InputMetadata im = MetadataCache2.GetMetadata(extender.GetSessionId());
+            InputMetadata im = MetadataCache2.GetMetadata(extender.GetMetadataId());
             if (im == null)
                 return;
             // A record is accepted only when its runtime type is exactly the metadata's entity
             // type. Anything else, subclasses included, is ignored without changing the selection.
             if (im.GeTData() != value.GetType())
                 return;
-            extender.SetState(value);
+            extender.SetSelectedItem(value);
             c.Tag = value;
             ShowSelectedText(c);
         }
@@ -543,14 +542,14 @@ namespace ZENSANIA.Windows.UI.Controls
             ControlBinding extender = GetEntry(control);
             if (extender == null)
                 return;
-            if (MetadataCache2.GetMetadata(extender.GetSessionId()) == null || value == null)
+            if (MetadataCache2.GetMetadata(extender.GetMetadataId()) == null || value == null)
             {
                 ClearText(control);
                 return;
             }
             // The value is looked up through the loader for this ID. The box is cleared when the
             // value is null, the metadata is missing, or no record is found.
-            object obj = InputMetadataLoader.GetInstance().LoadEntity(extender.GetSessionId(), value);
+            object obj = InputMetadataLoader.GetInstance().LoadEntity(extender.GetMetadataId(), value);
             if (obj == null)
             {
                 ClearText(control);
@@ -598,8 +597,8 @@ namespace ZENSANIA.Windows.UI.Controls
                 return null;
             // Bindings whose ID is empty are treated as absent, so every public lookup ignores
             // boxes that have no metadata configured.
-            ControlBinding extender = extenders.Where(p => p.GetTitleBox() == c).FirstOrDefault();
-            if (extender == null || extender.GetSessionId() == Guid.Empty)
+            ControlBinding extender = extenders.Where(p => p.GetTextBox() == c).FirstOrDefault();
+            if (extender == null || extender.GetMetadataId() == Guid.Empty)
                 return null;
             return extender;
         }
@@ -614,7 +613,7 @@ namespace ZENSANIA.Windows.UI.Controls
             TextBox textBox = c;
             if (textBox == null)
                 return null;
-            return extenders.Where(p => p.GetTitleBox() == textBox).FirstOrDefault();
+            return extenders.Where(p => p.GetTextBox() == textBox).FirstOrDefault();
         }
         #region
 
@@ -774,28 +773,28 @@ namespace ZENSANIA.Windows.UI.Controls
             // therefore never keeps the record that was picked earlier.
             if (t.Length == 0)
             {
-                c.SetState(null);
-                c.GetTitleBox().Tag = null;
+                c.SetSelectedItem(null);
+                c.GetTextBox().Tag = null;
             }
             // Sources are tried in a fixed order: the custom search function, then the list set by
             // SetDataSource, then the cached rows, and finally the database. The first one that is
             // present wins. A search function always takes precedence over a supplied data source.
-            if (c.GetResolver() != null)
+            if (c.GetSearchFunc() != null)
             {
-                object result = c.GetResolver().Invoke(t);
-                c.SetValue(TakeTop(im, result));
+                object result = c.GetSearchFunc().Invoke(t);
+                c.SetSearchResult(TakeTop(im, result));
                 return;
             }
-            if (c.GetTag() != null)
+            if (c.GetDataSource() != null)
             {
                 // A supplied list is filtered only when text was typed. With empty text, the whole
                 // list is shown unfiltered and without the Top cap.
                 if (t.Length > 0)
                 {
-                    c.SetValue(ResolveValue(c.GetSessionId(), im, c.GetTag(), t));
+                    c.SetSearchResult(ResolveValue(c.GetMetadataId(), im, c.GetDataSource(), t));
                     return;
                 }
-                c.SetValue(c.GetTag());
+                c.SetSearchResult(c.GetDataSource());
                 return;
             }
             // Cached rows are used only when UseCached is set and an update field is configured.
@@ -803,16 +802,16 @@ namespace ZENSANIA.Windows.UI.Controls
             // for this keystroke.
             if (im.UseCached && im.UpdateField.Length > 0)
             {
-                object rows = InputMetadataLoader.GetInstance().GetCachedMetadataRows(c.GetSessionId());
+                object rows = InputMetadataLoader.GetInstance().GetCachedMetadataRows(c.GetMetadataId());
                 if (rows == null)
                 {
-                    c.SetValue(null);
+                    c.SetSearchResult(null);
                     return;
                 }
-                c.SetValue(ResolveValue(c.GetSessionId(), im, rows, t.Trim()));
+                c.SetSearchResult(ResolveValue(c.GetMetadataId(), im, rows, t.Trim()));
                 return;
             }
-            c.SetValue(InputMetadataLoader.GetInstance().LoadData(c.GetSessionId(), im, t.Replace(CryptoHelper.LookupString(400), CryptoHelper.LookupString(406))));
+            c.SetSearchResult(InputMetadataLoader.GetInstance().LoadData(c.GetMetadataId(), im, t.Replace(CryptoHelper.LookupString(400), CryptoHelper.LookupString(406))));
         }
 
         private IList TakeTop(InputMetadata im, object value)
@@ -847,7 +846,7 @@ namespace ZENSANIA.Windows.UI.Controls
             int x = Control.MousePosition.X;
             int y = Control.MousePosition.Y;
             // ptMousePos is the drop-down's screen location, taken when it was shown. window is
-            // the descriptor that was shown at the same moment.
+            // the drop-down that was shown at the same moment.
             if (x >= ptMousePos.X && x <= ptMousePos.X + window.Width && y >= ptMousePos.Y && y <= ptMousePos.Y + window.Height)
                 return;
             window.Close();
@@ -893,9 +892,9 @@ namespace ZENSANIA.Windows.UI.Controls
             if ((extender = GetEntry(c)) != null)
             {
                 // Focus inside the drop-down or its grid counts as focus on the box.
-                if (extender.GetDescriptor().Focused)
+                if (extender.GetDropDown().Focused)
                     return true;
-                if (extender.GetProvider().Focused)
+                if (extender.GetGridControl().Focused)
                     return true;
             }
             return c.Focused;
@@ -916,40 +915,40 @@ namespace ZENSANIA.Windows.UI.Controls
             ControlBinding extender = GetEntry(textBox);
             if (extender == null)
                 return;
-            if (extender.GetProvider().Focused)
+            if (extender.GetGridControl().Focused)
                 return;
-            if (extender.GetDescriptor().Visible)
+            if (extender.GetDropDown().Visible)
                 return;
             // With AutoDropDown on, entering the box loads the unfiltered data and opens the
             // drop-down at once. A record that was already selected is re-highlighted in the grid.
-            if (extender.GetIsEnabled())
+            if (extender.GetAutoDropDown())
             {
-                InputMetadata im = MetadataCache2.GetMetadata(extender.GetSessionId());
+                InputMetadata im = MetadataCache2.GetMetadata(extender.GetMetadataId());
                 if (im == null)
                 {
-                    Logger.Warn(string.Format(CryptoHelper.LookupString(364), extender.GetSessionId()));
+                    Logger.Warn(string.Format(CryptoHelper.LookupString(364), extender.GetMetadataId()));
                     return;
                 }
-                object selected = GetSelectedItem(extender.GetTitleBox());
+                object selected = GetSelectedItem(extender.GetTextBox());
                 LoadMergeData(extender, im, string.Empty);
-                if (extender.GetValue() == null)
+                if (extender.GetSearchResult() == null)
                     return;
-                ShowDataWindowDropDown(extender, extender.GetValue());
+                ShowDataWindowDropDown(extender, extender.GetSearchResult());
                 if (selected == null)
                     return;
-                extender.GetProvider().SelectItem(selected);
+                extender.GetGridControl().SelectItem(selected);
                 return;
             }
             // Without AutoDropDown, an existing selection is shown by its value field while
             // editing, then all of it is selected so typing replaces it.
-            if (extender.GetState() == null)
+            if (extender.GetSelectedItem() == null)
                 return;
-            var RequestValue = GetSelectedValue(extender.GetTitleBox());
+            var RequestValue = GetSelectedValue(extender.GetTextBox());
             if (RequestValue != null)
             {
-                SetSelectedText(extender.GetTitleBox(), RequestValue.ToString());
+                SetSelectedText(extender.GetTextBox(), RequestValue.ToString());
             }
-            extender.GetTitleBox().SelectAll();
+            extender.GetTextBox().SelectAll();
         }
 
         private void textBox_Leave(object sender, EventArgs e)
@@ -962,22 +961,22 @@ namespace ZENSANIA.Windows.UI.Controls
                 return;
             // Leaving toward the grid itself is ignored. That way the drop-down stays open while
             // the user clicks in it.
-            if (extender.GetProvider().Focused)
+            if (extender.GetGridControl().Focused)
                 return;
             // On leave the box shows the selected record's text field again, in place of the value
             // shown while editing.
-            textBox.Tag = extender.GetState();
+            textBox.Tag = extender.GetSelectedItem();
             if (textBox.Tag != null)
             {
-                object val = GetSelectedText(extender.GetTitleBox());
+                object val = GetSelectedText(extender.GetTextBox());
                 if (val != null)
                 {
-                    SetSelectedText(extender.GetTitleBox(), val.ToString());
+                    SetSelectedText(extender.GetTextBox(), val.ToString());
                 }
             }
-            if (extender.GetDescriptor() == null)
+            if (extender.GetDropDown() == null)
                 return;
-            extender.GetDescriptor().Close();
+            extender.GetDropDown().Close();
         }
 
         private void textBox_LostFocus(object sender, EventArgs e)
@@ -1000,14 +999,14 @@ namespace ZENSANIA.Windows.UI.Controls
             ControlBinding extender = GetEntry(c);
             if (extender == null)
                 return;
-            InputMetadata im = MetadataCache2.GetMetadata(extender.GetSessionId());
+            InputMetadata im = MetadataCache2.GetMetadata(extender.GetMetadataId());
             if (im == null)
             {
-                Logger.Warn(string.Format(CryptoHelper.LookupString(364), extender.GetSessionId()));
+                Logger.Warn(string.Format(CryptoHelper.LookupString(364), extender.GetMetadataId()));
                 return;
             }
             LoadMergeData(extender, im, c.Text.Trim());
-            IList result = extender.GetValue() as IList;
+            IList result = extender.GetSearchResult() as IList;
             // NoDataFound is raised for a null or empty result. A non-null empty list still opens
             // the drop-down, showing no rows.
             if (result == null || result.Count == 0)
@@ -1017,8 +1016,8 @@ namespace ZENSANIA.Windows.UI.Controls
                     NoDataFound(this, new TextBoxInputEventAgrs() { InputID = im.InputID, TextBox = c });
                 }
             }
-            if (extender.GetValue() != null)
-                ShowDataWindowDropDown(extender, extender.GetValue());
+            if (extender.GetSearchResult() != null)
+                ShowDataWindowDropDown(extender, extender.GetSearchResult());
         }
 
         private void DropDown_SelectionChanged(object sender, EventArgs e)
@@ -1026,22 +1025,22 @@ namespace ZENSANIA.Windows.UI.Controls
             MetadataGridControl lookupContext = sender as MetadataGridControl;
             // A binding is matched on both ID and text box, because one metadata ID can be shared
             // by several text boxes.
-            ControlBinding extender = extenders.Where(p => p.GetSessionId() == lookupContext.GetSelection().GetSessionId() && p.GetTitleBox() == lookupContext.GetSelection().GetTitleBox()).FirstOrDefault();
+            ControlBinding extender = extenders.Where(p => p.GetMetadataId() == lookupContext.GetBinding().GetMetadataId() && p.GetTextBox() == lookupContext.GetBinding().GetTextBox()).FirstOrDefault();
             if (extender == null)
                 return;
             // The selected record is copied to the binding state and to the box's Tag. Then only
             // its text field is written to the box, with the search suppressed.
-            extender.SetState(extender.GetProvider().GetCurrentItem());
-            extender.GetTitleBox().Tag = extender.GetState();
-            object text = GetSelectedText(extender.GetTitleBox());
+            extender.SetSelectedItem(extender.GetGridControl().GetCurrentItem());
+            extender.GetTextBox().Tag = extender.GetSelectedItem();
+            object text = GetSelectedText(extender.GetTextBox());
             if (text != null)
             {
-                SetSelectedText(extender.GetTitleBox(), text.ToString().Trim());
+                SetSelectedText(extender.GetTextBox(), text.ToString().Trim());
             }
-            extender.GetDescriptor().Close();
+            extender.GetDropDown().Close();
             Control nextControl = null;
             // Focus moves on only when a next control is configured and can take focus.
-            nextControls.TryGetValue(extender.GetTitleBox(), out nextControl);
+            nextControls.TryGetValue(extender.GetTextBox(), out nextControl);
             if (nextControl != null && nextControl.CanFocus)
             {
                 nextControl.Focus();
@@ -1050,7 +1049,7 @@ namespace ZENSANIA.Windows.UI.Controls
             // the final state.
             if (InputComplete != null)
             {
-                InputComplete(this, new TextBoxInputEventAgrs() { TextBox = extender.GetTitleBox(), InputID = extender.GetSessionId() });
+                InputComplete(this, new TextBoxInputEventAgrs() { TextBox = extender.GetTextBox(), InputID = extender.GetMetadataId() });
             }
         }
 
@@ -1060,25 +1059,25 @@ namespace ZENSANIA.Windows.UI.Controls
             // Cancelling drops the grid's current item and clears the box, which also clears its
             // Tag.
             lookupContext.SetCurrentItem(null);
-            ControlBinding extender = extenders.Where(p => p.GetSessionId() == lookupContext.GetSelection().GetSessionId() && p.GetTitleBox() == lookupContext.GetSelection().GetTitleBox()).FirstOrDefault();
+            ControlBinding extender = extenders.Where(p => p.GetMetadataId() == lookupContext.GetBinding().GetMetadataId() && p.GetTextBox() == lookupContext.GetBinding().GetTextBox()).FirstOrDefault();
             if (extender != null)
             {
-                ClearText(extender.GetTitleBox());
-                extender.GetDescriptor().Close();
+                ClearText(extender.GetTextBox());
+                extender.GetDropDown().Close();
             }
             if (InputCancel != null)
             {
-                InputCancel(this, new TextBoxInputEventAgrs() { TextBox = extender.GetTitleBox(), InputID = extender.GetSessionId() });
+                InputCancel(this, new TextBoxInputEventAgrs() { TextBox = extender.GetTextBox(), InputID = extender.GetMetadataId() });
             }
         }
 
         private void DropDown_ValueAccepted(object sender, EventArgs e)
         {
             MetadataGridControl lookupContext = sender as MetadataGridControl;
-            ControlBinding extender = extenders.Where(p => p.GetSessionId() == lookupContext.GetSelection().GetSessionId() && p.GetTitleBox() == lookupContext.GetSelection().GetTitleBox()).FirstOrDefault();
+            ControlBinding extender = extenders.Where(p => p.GetMetadataId() == lookupContext.GetBinding().GetMetadataId() && p.GetTextBox() == lookupContext.GetBinding().GetTextBox()).FirstOrDefault();
             if (extender == null)
                 return;
-            Control nextControl = GetNextControl(extender.GetTitleBox());
+            Control nextControl = GetNextControl(extender.GetTextBox());
             if (nextControl != null && nextControl.CanFocus)
             {
                 nextControl.Focus();
@@ -1088,18 +1087,18 @@ namespace ZENSANIA.Windows.UI.Controls
         private void DropDown_NewButtonClick(object sender, EventArgs e)
         {
             MetadataGridControl c = sender as MetadataGridControl;
-            ControlBinding extender = extenders.Where(p => p.GetSessionId() == c.GetSelection().GetSessionId() && p.GetTitleBox() == c.GetSelection().GetTitleBox()).FirstOrDefault();
-            Form parentForm = extender.GetProvider().ParentForm;
+            ControlBinding extender = extenders.Where(p => p.GetMetadataId() == c.GetBinding().GetMetadataId() && p.GetTextBox() == c.GetBinding().GetTextBox()).FirstOrDefault();
+            Form parentForm = extender.GetGridControl().ParentForm;
             ColumnMappingForm f = new ColumnMappingForm();
-            f.Metadata = MetadataCache2.GetMetadata(extender.GetSessionId());
+            f.Metadata = MetadataCache2.GetMetadata(extender.GetMetadataId());
             f.StartPosition = FormStartPosition.CenterScreen;
             // Edited column settings are kept only when the dialog returns OK. They are registered
             // globally for this ID and applied to the open grid at once.
             if (f.ShowDialog(parentForm) == DialogResult.OK)
             {
-                MetadataCache2.RegisterMetadata(extender.GetSessionId(), f.Metadata);
-                extender.GetProvider().Metadata = f.Metadata;
-                extender.GetProvider().RebuildGridColumns();
+                MetadataCache2.RegisterMetadata(extender.GetMetadataId(), f.Metadata);
+                extender.GetGridControl().Metadata = f.Metadata;
+                extender.GetGridControl().RebuildGridColumns();
             }
             f.Dispose();
         }

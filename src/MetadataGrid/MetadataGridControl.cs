@@ -8,7 +8,6 @@ using System.Windows.Forms;
 using ZENSANIA.Metadatas;
 using ZENSANIA.Data.ORM;
 using System.Collections;
-using kHj9sltbEV0Grsmemd;
 using ControlBindings;
 using GridControls;
 using Hashing;
@@ -17,10 +16,10 @@ namespace MetadataGrid
 {
     internal partial class MetadataGridControl : UserControl
 	{
-		public BindingDescriptor SuggestionDropDown;
+		public GridDropDown SuggestionDropDown;
 
-		private Guid selectionId;
-		private ControlBinding selection;
+		private Guid metadataId;
+		private ControlBinding binding;
 
 		private EventHandler valueAccepted;
 		private EventHandler selectionChanged;
@@ -32,71 +31,71 @@ namespace MetadataGrid
 			InitializeComponent();
 		}
 
-		public void AddValueAccepted(EventHandler c) { valueAccepted += c; }
-		public void RemoveValueAccepted(EventHandler c) { valueAccepted -= c; }
+		public void AddValueAccepted(EventHandler handler) { valueAccepted += handler; }
+		public void RemoveValueAccepted(EventHandler handler) { valueAccepted -= handler; }
 
-		public void AddSelectionChanged(EventHandler c) { selectionChanged += c; }
-		public void RemoveSelectionChanged(EventHandler c) { selectionChanged -= c; }
+		public void AddSelectionChanged(EventHandler handler) { selectionChanged += handler; }
+		public void RemoveSelectionChanged(EventHandler handler) { selectionChanged -= handler; }
 
-		public void AddCancelled(EventHandler c) { cancelled += c; }
-		public void RemoveCancelled(EventHandler c) { cancelled -= c; }
+		public void AddCancelled(EventHandler handler) { cancelled += handler; }
+		public void RemoveCancelled(EventHandler handler) { cancelled -= handler; }
 
-		public void AddActionRequested(EventHandler c) { actionRequested += c; }
-		public void RemoveActionRequested(EventHandler c) { actionRequested -= c; }
+		public void AddActionRequested(EventHandler handler) { actionRequested += handler; }
+		public void RemoveActionRequested(EventHandler handler) { actionRequested -= handler; }
 
 		public InputMetadata Metadata { get; set; }
 
 		bool allowAutoSelect;
 		public bool GetAllowAutoSelect() { return allowAutoSelect; }
-		public void SetAllowAutoSelect(bool c) { allowAutoSelect = c; }
+		public void SetAllowAutoSelect(bool value) { allowAutoSelect = value; }
 
 		object currentItem; // значение выбранного объекта 
 		public object GetCurrentItem() { return currentItem; }
-		public void SetCurrentItem(object c) { currentItem = c; }
+		public void SetCurrentItem(object value) { currentItem = value; }
 
 		object listItem;// значение выбранного объекта в форме списка 
 		object GetListItem() { return listItem; }
-		void SetListItem(object c) { listItem = c; }
+		void SetListItem(object value) { listItem = value; }
 
-		Guid GetSelectionId() { return selectionId; }
+		Guid GetMetadataId() { return metadataId; }
 		/// <summary>
 		/// The label shows the identifier in upper case, and that text is what gets copied to the
 		/// clipboard.
 		/// </summary>
-		void SetSelectionId(Guid c) { selectionId = c; idLinkLabel.Text = c.ToString().ToUpper(); }
+		void SetMetadataId(Guid value) { metadataId = value; idLinkLabel.Text = value.ToString().ToUpper(); }
 
-		public ControlBinding GetSelection() { return selection; }
-		public void SetSelection(ControlBinding c)
+		public ControlBinding GetBinding() { return binding; }
+		public void SetBinding(ControlBinding value)
 		{ 
-			selection = c;
-			SetSelectionId(c.GetSessionId());
+			binding = value;
+			SetMetadataId(value.GetMetadataId());
 		}
 
 		public object GetDataSource() { return grid.DataSource; }
-		public void BindItemsToGrid(object c)
+		public void BindItemsToGrid(object dataSource)
 		{
 			// Clearing DataSource first makes the grid rebind even when the same list object is
 			// passed again; a null list clears the grid.
-			if (c != null)
+			if (dataSource != null)
 				if (grid.DataSource != null)
 					grid.DataSource = null;
-			grid.DataSource = c;
+			grid.DataSource = dataSource;
 			// The list item is reset on every rebind so a stale row from the previous list is
 			// never used by the double-click fallback.
 			SetListItem(null);
-			if (c == null)
+			if (dataSource == null)
 				return;
 			// Try to put the cursor back on the row matching the current item; -1 means no match.
-			int n = -1;
+			int index = -1;
 			if (GetCurrentItem() != null)
-				n = IndexOfItem(c, GetCurrentItem() as IDataEntity);
+				index = IndexOfItem(dataSource, GetCurrentItem() as IDataEntity);
 
-			if (n > -1)
+			if (index > -1)
 			{
-				grid.Rows[n].Selected = true;
-				grid.Rows[n].Cells[0].Selected = true;
-				grid.CurrentCell = grid.Rows[n].Cells[0];
-				SetListItem(grid.Rows[n].DataBoundItem);
+				grid.Rows[index].Selected = true;
+				grid.Rows[index].Cells[0].Selected = true;
+				grid.CurrentCell = grid.Rows[index].Cells[0];
+				SetListItem(grid.Rows[index].DataBoundItem);
 			}
 			else
 				if (grid.RowCount > 0)
@@ -111,46 +110,46 @@ namespace MetadataGrid
 				}
 		}
 		/// <summary>
-		/// Selects the row matching c by value field; if c is not in the list it is still kept as
-		/// the current item. The selection binding's state is updated in both cases.
+		/// Selects the row matching item by value field; if item is not in the list it is still kept
+		/// as the current item. The binding's selected item is updated in both cases.
 		/// </summary>
-		public void SelectItem(object c)
+		public void SelectItem(object item)
 		{
-			int n = IndexOfItem(GetDataSource(), c as IDataEntity);
-			if (n > -1)
+			int index = IndexOfItem(GetDataSource(), item as IDataEntity);
+			if (index > -1)
 			{
-				grid.Rows[n].Selected = true;
-				grid.Rows[n].Cells[0].Selected = true;
-				grid.CurrentCell = grid.Rows[n].Cells[0];
-				SetCurrentItem(grid.Rows[n].DataBoundItem);
+				grid.Rows[index].Selected = true;
+				grid.Rows[index].Cells[0].Selected = true;
+				grid.CurrentCell = grid.Rows[index].Cells[0];
+				SetCurrentItem(grid.Rows[index].DataBoundItem);
 			}
 			else
-				SetCurrentItem(c);
-			GetSelection().SetState(GetCurrentItem());
+				SetCurrentItem(item);
+			GetBinding().SetSelectedItem(GetCurrentItem());
 		}
 		/// <summary>
 		/// Rows match when their value in the column whose property name equals Metadata.ValueField
-		/// is equal to e's value in that column. Returns the row position in the list, or -1.
+		/// is equal to item's value in that column. Returns the row position in the list, or -1.
 		/// </summary>
-		int IndexOfItem(object c, IDataEntity e)
+		int IndexOfItem(object items, IDataEntity item)
 		{
 			// Null, or an item that is not a data entity, matches no row.
-			if (e == null)
+			if (item == null)
 				return -1;
-			Column a = null;
-			foreach (Column u in e.GetColumns())
-				if (u.Property.Name == Metadata.ValueField)
+			Column valueColumn = null;
+			foreach (Column column in item.GetColumns())
+				if (column.Property.Name == Metadata.ValueField)
 				{
-					a = u;
+					valueColumn = column;
 					break;
 				}
-			IList l = c as IList;
-			int n = 0;
-			foreach (IDataEntity u in l)
+			IList list = items as IList;
+			int index = 0;
+			foreach (IDataEntity row in list)
 			{
-				if (object.Equals(u[a], e[a]))
-					return n;
-				++n;
+				if (object.Equals(row[valueColumn], item[valueColumn]))
+					return index;
+				++index;
 			}
 			return -1;
 		}
@@ -175,26 +174,26 @@ namespace MetadataGrid
 			gridPanel.Font = new Font(fontname, (float)size);
 			grid.Columns.Clear();
 			// Only visible columns are shown, in ascending Index order.
-			foreach (var i in Metadata.Columns.Where(p => p.Visible).OrderBy(p => p.Index).ToList())
+			foreach (var inputColumn in Metadata.Columns.Where(p => p.Visible).OrderBy(p => p.Index).ToList())
 			{
-				DataGridViewTextBoxColumn c = new DataGridViewTextBoxColumn();
-				c.ReadOnly = true;
+				DataGridViewTextBoxColumn column = new DataGridViewTextBoxColumn();
+				column.ReadOnly = true;
 				// Sorting is turned off so row positions stay the same as list positions, which
 				// IndexOfItem relies on.
-				c.SortMode = DataGridViewColumnSortMode.NotSortable;
-				c.HeaderText = i.Caption;
-				DataGridViewCellStyle defaultCellStyle3 = new DataGridViewCellStyle();
-				if (!string.IsNullOrEmpty(i.Format))
+				column.SortMode = DataGridViewColumnSortMode.NotSortable;
+				column.HeaderText = inputColumn.Caption;
+				DataGridViewCellStyle cellStyle = new DataGridViewCellStyle();
+				if (!string.IsNullOrEmpty(inputColumn.Format))
 				{
-					defaultCellStyle3.Format = i.Format;
-					c.DefaultCellStyle = defaultCellStyle3;
+					cellStyle.Format = inputColumn.Format;
+					column.DefaultCellStyle = cellStyle;
 				}
-				defaultCellStyle3.Font = new Font(fontname, (float)size);
-				c.DataPropertyName = i.Name;
+				cellStyle.Font = new Font(fontname, (float)size);
+				column.DataPropertyName = inputColumn.Name;
 				// A width of 0 or less keeps the grid's default column width.
-				if (i.Width > 0)
-					c.Width = i.Width;
-				grid.Columns.Add(c);
+				if (inputColumn.Width > 0)
+					column.Width = inputColumn.Width;
+				grid.Columns.Add(column);
 			}
 			// The control takes its size from the metadata after the columns are rebuilt.
 			Width = Metadata.Width;
@@ -230,16 +229,16 @@ namespace MetadataGrid
 				selectionChanged(this, new EventArgs());
 		}
 
-		public void AttachTextBoxHandlers(TextBox c)
+		public void AttachTextBoxHandlers(TextBox textBox)
 		{
-			c.KeyDown += new KeyEventHandler(TextBox_KeyDown);
-			c.KeyPress += new KeyPressEventHandler(TextBox_KeyPress);
+			textBox.KeyDown += new KeyEventHandler(TextBox_KeyDown);
+			textBox.KeyPress += new KeyPressEventHandler(TextBox_KeyPress);
 		}
 
-		public void DetachTextBoxHandlers(TextBox c)
+		public void DetachTextBoxHandlers(TextBox textBox)
 		{
-			c.KeyDown -= new KeyEventHandler(TextBox_KeyDown);
-			c.KeyPress -= new KeyPressEventHandler(TextBox_KeyPress);
+			textBox.KeyDown -= new KeyEventHandler(TextBox_KeyDown);
+			textBox.KeyPress -= new KeyPressEventHandler(TextBox_KeyPress);
 		}
 
 		private void TextBox_KeyPress(object sender, KeyPressEventArgs e)
@@ -287,27 +286,27 @@ namespace MetadataGrid
 				}
 		}
 
-		void MoveSelection(int c)
+		void MoveSelection(int step)
 		{
 			// Wraps around at both ends. With 5 rows, Up from row 0 gives -1, which becomes 4, and
 			// Down from row 4 gives 5, which becomes 0. With no selected row, row 0 is chosen.
-			int a = 0;
+			int row = 0;
 			// A single row has nowhere to move.
 			if (grid.Rows.Count == 1)
 				return;
 			if (grid.SelectedRows.Count == 1)
-				a = grid.SelectedRows[0].Index + c;
-			if (a < 0)
-				a = grid.Rows.Count - 1;
+				row = grid.SelectedRows[0].Index + step;
+			if (row < 0)
+				row = grid.Rows.Count - 1;
 
-			if (a == grid.Rows.Count)
-				a = 0;
+			if (row == grid.Rows.Count)
+				row = 0;
 
 			if (grid.Rows.Count == 0)
 				return;
-			grid.Rows[a].Selected = true;
-			grid.Rows[a].Cells[0].Selected = true;
-			grid.CurrentCell = grid.Rows[a].Cells[0];
+			grid.Rows[row].Selected = true;
+			grid.Rows[row].Cells[0].Selected = true;
+			grid.CurrentCell = grid.Rows[row].Cells[0];
 		}
 		private void CloseButton_Click(object sender, EventArgs e)
 		{

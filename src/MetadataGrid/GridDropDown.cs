@@ -1,18 +1,17 @@
 using System.Drawing;
 using System.Windows.Forms;
-using MetadataGrid;
 
-namespace kHj9sltbEV0Grsmemd
+namespace MetadataGrid
 {
     /// <summary>
     /// The drop-down window that hosts a MetadataGridControl under (or above) its text box.
     /// </summary>
-    internal class BindingDescriptor : ToolStripDropDown
+    internal class GridDropDown : ToolStripDropDown
     {
         private MetadataGridControl control;
         private ToolStripControlHost host;
 
-        public BindingDescriptor(MetadataGridControl control)
+        public GridDropDown(MetadataGridControl control)
         {
             this.control = control;
             host = new ToolStripControlHost(control);
@@ -42,7 +41,7 @@ namespace kHj9sltbEV0Grsmemd
         /// </summary>
         public void SetDropDownVisible(bool above)
         {
-            Location = GetDropDownLocation(control.GetSelection().GetTitleBox(), above);
+            Location = GetDropDownLocation(control.GetBinding().GetTextBox(), above);
             Visible = true;
             host.Size = control.Size;
             Size = control.Size;

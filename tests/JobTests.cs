@@ -97,7 +97,7 @@ namespace Tests
                 form.Type("b");
                 Cursor.Position = new Point(1, 1);
                 Message click = Message.Create(form.Box.Handle, 513, IntPtr.Zero, IntPtr.Zero);
-                Assert.False(Harness.Get<IMessageFilter>(form.Auto, "f").PreFilterMessage(ref click));
+                Assert.False(Harness.Get<IMessageFilter>(form.Auto, "mouseFilter").PreFilterMessage(ref click));
                 Assert.False(form.Auto.AutoCompleteIsShow(form.Box));
 
                 form.Type("a");

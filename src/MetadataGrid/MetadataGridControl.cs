@@ -256,7 +256,7 @@ namespace MetadataGrid
 					valueAccepted(this, e);
 			}
 			else
-				if (e.KeyChar == (char)27)
+				if (e.KeyChar == (char)Keys.Escape)
 				{
 					SetCurrentItem(null);
 					if (cancelled != null)

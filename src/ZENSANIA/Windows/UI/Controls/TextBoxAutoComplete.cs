@@ -143,61 +143,61 @@ namespace ZENSANIA.Windows.UI.Controls
             PageCache.Instance.Add(control, this, value);
         }
 
-        private void BindEvent(TextBox c, ControlBinding e)
+        private void BindEvent(TextBox c, ControlBinding binding)
         {
             c.TextChanged += new EventHandler(textBox_TextChanged);
             c.GotFocus += new EventHandler(textBox_GotFocus);
             c.LostFocus += new EventHandler(textBox_LostFocus);
             c.Enter += new EventHandler(textBox_Enter);
             c.Leave += new EventHandler(textBox_Leave);
-            BindDropDown(c, e);
+            BindDropDown(c, binding);
         }
 
-        private void ResetEvent(TextBox c, ControlBinding e)
+        private void ResetEvent(TextBox c, ControlBinding binding)
         {
             c.TextChanged -= new EventHandler(textBox_TextChanged);
             c.GotFocus -= new EventHandler(textBox_GotFocus);
             c.LostFocus -= new EventHandler(textBox_LostFocus);
             c.Enter -= new EventHandler(textBox_Enter);
             c.Leave -= new EventHandler(textBox_Leave);
-            UnbindDropDown(c, e);
+            UnbindDropDown(c, binding);
         }
 
-        private void UnbindDropDown(TextBox c, ControlBinding e)
+        private void UnbindDropDown(TextBox c, ControlBinding binding)
         {
             // Handlers are removed using new delegate instances. This works because delegates to
             // the same method on the same target compare equal.
-            e.GetGridControl().RemoveSelectionChanged(new EventHandler(DropDown_SelectionChanged));
-            e.GetGridControl().RemoveCancelled(new EventHandler(DropDown_Cancelled));
-            e.GetGridControl().RemoveActionRequested(new EventHandler(DropDown_NewButtonClick));
-            e.GetGridControl().RemoveValueAccepted(new EventHandler(DropDown_ValueAccepted));
-            e.GetDropDown().Closed -= new ToolStripDropDownClosedEventHandler(DropDown_Closed);
-            e.GetGridControl().DetachTextBoxHandlers(c);
-            e.GetGridControl().Dispose();
-            e.SetGridControl(null);
-            e.GetDropDown().Dispose();
-            e.SetDropDown(null);
+            binding.GetGridControl().RemoveSelectionChanged(new EventHandler(DropDown_SelectionChanged));
+            binding.GetGridControl().RemoveCancelled(new EventHandler(DropDown_Cancelled));
+            binding.GetGridControl().RemoveActionRequested(new EventHandler(DropDown_NewButtonClick));
+            binding.GetGridControl().RemoveValueAccepted(new EventHandler(DropDown_ValueAccepted));
+            binding.GetDropDown().Closed -= new ToolStripDropDownClosedEventHandler(DropDown_Closed);
+            binding.GetGridControl().DetachTextBoxHandlers(c);
+            binding.GetGridControl().Dispose();
+            binding.SetGridControl(null);
+            binding.GetDropDown().Dispose();
+            binding.SetDropDown(null);
         }
 
-        private void BindDropDown(TextBox c, ControlBinding e)
+        private void BindDropDown(TextBox c, ControlBinding binding)
         {
-            if (e.GetGridControl() == null)
+            if (binding.GetGridControl() == null)
             {
-                e.SetGridControl(new MetadataGridControl());
-                e.GetGridControl().SetCurrentItem(e.GetSelectedItem());
+                binding.SetGridControl(new MetadataGridControl());
+                binding.GetGridControl().SetCurrentItem(binding.GetSelectedItem());
             }
-            if (e.GetDropDown() == null)
-                e.SetDropDown(new GridDropDown(e.GetGridControl()));
+            if (binding.GetDropDown() == null)
+                binding.SetDropDown(new GridDropDown(binding.GetGridControl()));
             // The grid is told which drop-down hosts it and which binding it serves. The
             // DropDown_ handlers later find the binding by both its ID and its text box.
-            e.GetGridControl().SuggestionDropDown = e.GetDropDown();
-            e.GetGridControl().SetBinding(e);
-            e.GetGridControl().AddSelectionChanged(new EventHandler(DropDown_SelectionChanged));
-            e.GetGridControl().AddCancelled(new EventHandler(DropDown_Cancelled));
-            e.GetGridControl().AddActionRequested(new EventHandler(DropDown_NewButtonClick));
-            e.GetGridControl().AddValueAccepted(new EventHandler(DropDown_ValueAccepted));
-            e.GetDropDown().Closed += new ToolStripDropDownClosedEventHandler(DropDown_Closed);
-            e.GetGridControl().AttachTextBoxHandlers(c);
+            binding.GetGridControl().SuggestionDropDown = binding.GetDropDown();
+            binding.GetGridControl().SetBinding(binding);
+            binding.GetGridControl().AddSelectionChanged(new EventHandler(DropDown_SelectionChanged));
+            binding.GetGridControl().AddCancelled(new EventHandler(DropDown_Cancelled));
+            binding.GetGridControl().AddActionRequested(new EventHandler(DropDown_NewButtonClick));
+            binding.GetGridControl().AddValueAccepted(new EventHandler(DropDown_ValueAccepted));
+            binding.GetDropDown().Closed += new ToolStripDropDownClosedEventHandler(DropDown_Closed);
+            binding.GetGridControl().AttachTextBoxHandlers(c);
         }
 
         /// <summary>
@@ -284,66 +284,66 @@ namespace ZENSANIA.Windows.UI.Controls
         /// <summary>
         /// 显示下拉窗口，挂接消息过滤
         /// </summary>
-        /// <param name="c"></param>
-        /// <param name="e"></param>
-        private void ShowDataWindowDropDown(ControlBinding c, object e)
+        /// <param name="binding"></param>
+        /// <param name="dataSource"></param>
+        private void ShowDataWindowDropDown(ControlBinding binding, object dataSource)
         {
             // When a drop-down is already open, only its rows are rebound. This avoids tearing
             // down the grid and adding a second message filter on every keystroke.
             if (IsDataWindowDropDown)
             {
-                c.GetGridControl().BindItemsToGrid(e);
+                binding.GetGridControl().BindItemsToGrid(dataSource);
                 return;
             }
             // The grid and drop-down are rebuilt before each fresh show. PrepareDropDown has to
             // run again afterwards because the new grid has no metadata, size or rows yet.
-            UnbindDropDown(c.GetTextBox(), c);
-            BindDropDown(c.GetTextBox(), c);
-            PrepareDropDown(c, e);
-            c.GetDropDown().SetDropDownVisible(false);
+            UnbindDropDown(binding.GetTextBox(), binding);
+            BindDropDown(binding.GetTextBox(), binding);
+            PrepareDropDown(binding, dataSource);
+            binding.GetDropDown().SetDropDownVisible(false);
             // AutoClose is off so the drop-down does not close when the text box keeps focus.
             // Closing is left to OnMouseActivity, textBox_Leave and the selection handlers.
-            c.GetDropDown().AutoClose = false;
-            f = new MouseActivityFilter();
-            f.OnActivity = new Callbacks.ActionCallback(OnMouseActivity);
+            binding.GetDropDown().AutoClose = false;
+            mouseFilter = new MouseActivityFilter();
+            mouseFilter.OnActivity = new Callbacks.ActionCallback(OnMouseActivity);
             //挂上监听事件，如果移动移动到窗口之外，自动隐藏
-            Application.AddMessageFilter(f);
-            ptMousePos = c.GetDropDown().GetDropDownLocation(c.GetTextBox(), false);
-            window = c.GetDropDown();
+            Application.AddMessageFilter(mouseFilter);
+            dropDownLocation = binding.GetDropDown().GetDropDownLocation(binding.GetTextBox(), false);
+            shownDropDown = binding.GetDropDown();
             // This flag is reset by DropDown_Closed and OnMouseActivity. While it is true, later
             // calls only rebind rows.
             IsDataWindowDropDown = true;
         }
 
-        private void PrepareDropDown(ControlBinding c, object e)
+        private void PrepareDropDown(ControlBinding binding, object dataSource)
         {
-            InputMetadata im = MetadataCache2.GetMetadata(c.GetMetadataId());
-            TextBox textBox = c.GetTextBox();
-            c.GetGridControl().Width = im.Width;
-            c.GetGridControl().Height = im.Height;
+            InputMetadata im = MetadataCache2.GetMetadata(binding.GetMetadataId());
+            TextBox textBox = binding.GetTextBox();
+            binding.GetGridControl().Width = im.Width;
+            binding.GetGridControl().Height = im.Height;
             // Columns are built only the first time metadata is attached. After that only the size
             // and rows are refreshed, unless the column editor replaces the metadata.
-            if (c.GetGridControl().Metadata == null)
+            if (binding.GetGridControl().Metadata == null)
             {
-                c.GetGridControl().SetBinding(c);
-                c.GetGridControl().Metadata = im;
-                c.GetGridControl().RebuildGridColumns();
+                binding.GetGridControl().SetBinding(binding);
+                binding.GetGridControl().Metadata = im;
+                binding.GetGridControl().RebuildGridColumns();
             }
             // Blank text drops the grid's current item and the box's Tag, so no earlier record
             // stays highlighted or attached.
             if (textBox.Text.Trim().Length == 0)
             {
-                c.GetGridControl().SetCurrentItem(null);
+                binding.GetGridControl().SetCurrentItem(null);
                 textBox.Tag = null;
             }
             // DefaultFirstValue decides whether the grid selects its first row by itself.
-            c.GetGridControl().SetAllowAutoSelect(DefaultFirstValue);
-            c.GetGridControl().BindItemsToGrid(e);
+            binding.GetGridControl().SetAllowAutoSelect(DefaultFirstValue);
+            binding.GetGridControl().BindItemsToGrid(dataSource);
         }
 
-        GridDropDown window = null;
-        Point ptMousePos;
-        MouseActivityFilter f;
+        GridDropDown shownDropDown = null;
+        Point dropDownLocation;
+        MouseActivityFilter mouseFilter;
         bool IsDataWindowDropDown;
         #endregion
 
@@ -575,13 +575,13 @@ namespace ZENSANIA.Windows.UI.Controls
         [MethodImpl(MethodImplOptions.Synchronized)]
         private void SetSelectedText(TextBox c, string text)
         {
-            bool IsEnabled = Enabled;
+            bool wasEnabled = Enabled;
             if (Enabled)
                 Enabled = false;
             // Enabled is switched off while the text is written so that textBox_TextChanged
             // returns at once and the assignment does not run a new search or reopen the
             // drop-down. The finally block restores the earlier value even if setting Text throws.
-            try { c.Text = text; } finally { Enabled = IsEnabled; }
+            try { c.Text = text; } finally { Enabled = wasEnabled; }
         }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
@@ -845,14 +845,14 @@ namespace ZENSANIA.Windows.UI.Controls
         {
             int x = Control.MousePosition.X;
             int y = Control.MousePosition.Y;
-            // ptMousePos is the drop-down's screen location, taken when it was shown. window is
-            // the drop-down that was shown at the same moment.
-            if (x >= ptMousePos.X && x <= ptMousePos.X + window.Width && y >= ptMousePos.Y && y <= ptMousePos.Y + window.Height)
+            // dropDownLocation is the drop-down's screen location, taken when it was shown.
+            // shownDropDown is the drop-down that was shown at the same moment.
+            if (x >= dropDownLocation.X && x <= dropDownLocation.X + shownDropDown.Width && y >= dropDownLocation.Y && y <= dropDownLocation.Y + shownDropDown.Height)
                 return;
-            window.Close();
+            shownDropDown.Close();
             IsDataWindowDropDown = false;
-            if (f != null)
-                Application.RemoveMessageFilter(f);
+            if (mouseFilter != null)
+                Application.RemoveMessageFilter(mouseFilter);
         }
 
         #region BehaviorService
@@ -943,10 +943,10 @@ namespace ZENSANIA.Windows.UI.Controls
             // editing, then all of it is selected so typing replaces it.
             if (extender.GetSelectedItem() == null)
                 return;
-            var RequestValue = GetSelectedValue(extender.GetTextBox());
-            if (RequestValue != null)
+            var selectedValue = GetSelectedValue(extender.GetTextBox());
+            if (selectedValue != null)
             {
-                SetSelectedText(extender.GetTextBox(), RequestValue.ToString());
+                SetSelectedText(extender.GetTextBox(), selectedValue.ToString());
             }
             extender.GetTextBox().SelectAll();
         }
@@ -1107,8 +1107,8 @@ namespace ZENSANIA.Windows.UI.Controls
         {
             IsDataWindowDropDown = false;
             // However the drop-down closes, its mouse filter goes with it; the next show adds one.
-            if (f != null)
-                Application.RemoveMessageFilter(f);
+            if (mouseFilter != null)
+                Application.RemoveMessageFilter(mouseFilter);
         }
 
         #endregion

@@ -4,7 +4,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using App.Caching2;
+using App.Caching;
 using MetadataEditor;
 using ZENSANIA.Metadatas;
 using Xunit;

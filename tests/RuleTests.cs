@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using App.Caching2;
+using App.Caching;
 using DataQueries;
 using ListSorting;
 using MetadataGrid;

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
-using App.Caching2;
+using App.Caching;
 using Hashing;
 using ZENSANIA.Data.Caching;
 using ZENSANIA.Data.ORM;

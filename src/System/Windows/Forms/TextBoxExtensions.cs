@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using App.Caching;
-using App.Caching2;
 using ZENSANIA.Windows.UI.Controls;
 
 namespace System.Windows.Forms

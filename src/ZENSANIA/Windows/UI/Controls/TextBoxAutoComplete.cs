@@ -12,7 +12,6 @@ using ZENSANIA.Data;
 using ZENSANIA.Loggers;
 using ZENSANIA.LuaScript;
 using App.Caching;
-using App.Caching2;
 using App.Input;
 using ControlBindings;
 using DataQueries;

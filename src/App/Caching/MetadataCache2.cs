@@ -1,4 +1,4 @@
-namespace App.Caching2
+namespace App.Caching
 {
   using ZENSANIA.Metadatas;
   using System;

@@ -300,7 +300,7 @@ namespace Tests
 
             Harness.Republish(id, 8);
             EntryCaching.CacheEntry entry = store.Database().Find(id);
-            entry.SetLastAccessed(DateTime.Now.AddMinutes(-31));
+            entry.SetLastRefreshed(DateTime.Now.AddMinutes(-31));
             Assert.Equal(8, MetadataCache2.GetMetadata(id).Top);
         }
 

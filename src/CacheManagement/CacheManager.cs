@@ -29,9 +29,9 @@ namespace CacheManagement
             }
             entry = new CacheEntry();
             CacheManager.SetEntryId(entry, id);
-            // The created time and the last-refresh time both come from the clock.
-            entry.SetCreatedTime(ZENSANIA.Environment.NowTime);
-            CacheManager.SetEntryCreatedTime(entry, ZENSANIA.Environment.NowTime);
+            // The fetch time and the last-refresh time both come from the clock.
+            entry.SetLastFetched(ZENSANIA.Environment.NowTime);
+            CacheManager.SetEntryLastRefreshed(entry, ZENSANIA.Environment.NowTime);
             entry.SetLifetime(lifetime);
             // Loading and the first sync run before the entry is added to the table. A failure in
             // either leaves no entry behind.
@@ -79,15 +79,15 @@ namespace CacheManagement
                 CacheManager.EvictEntry(entry);
                 return entry;
             }
-            DateTime lastAccessed = entry.GetLastAccessed();
+            DateTime lastRefreshed = entry.GetLastRefreshed();
             lifetime = entry.GetLifetime();
             // Example: last refresh at 10:00 with a 30-minute lifetime resyncs on the first lookup
             // after 10:30, and only if no refresh is in progress.
-            if (lastAccessed.AddSeconds(lifetime.TotalSeconds) < System.DateTime.Now && !entry.GetIsUpdating().Value)
+            if (lastRefreshed.AddSeconds(lifetime.TotalSeconds) < System.DateTime.Now && !entry.GetIsUpdating().Value)
             {
                 // The timestamp is moved forward before the sync, so other lookups see the entry
                 // as fresh while it refreshes.
-                entry.SetLastAccessed(ZENSANIA.Environment.NowTime);
+                entry.SetLastRefreshed(ZENSANIA.Environment.NowTime);
                 entry.Evict();
             }
             return entry;
@@ -126,9 +126,9 @@ namespace CacheManagement
         }
 
         [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
-        internal static void SetEntryCreatedTime(object entry, DateTime time)
+        internal static void SetEntryLastRefreshed(object entry, DateTime time)
         {
-            ((CacheEntry)entry).SetLastAccessed(time);
+            ((CacheEntry)entry).SetLastRefreshed(time);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]

@@ -103,36 +103,36 @@ namespace EntryCaching
         /// 上次刷新时间
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
-        public DateTime GetLastAccessed()
+        public DateTime GetLastRefreshed()
         {
-            return this.lastAccessed;
+            return this.lastRefreshed;
         }
 
         /// <summary>
         /// 上次刷新时间
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
-        public void SetLastAccessed(DateTime value)
+        public void SetLastRefreshed(DateTime value)
         {
-            this.lastAccessed = value;
+            this.lastRefreshed = value;
         }
 
         /// <summary>
         /// 最后访问时间
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
-        public DateTime GetCreatedTime()
+        public DateTime GetLastFetched()
         {
-            return this.createdTime;
+            return this.lastFetched;
         }
 
         /// <summary>
         /// 最后访问时间
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
-        public void SetCreatedTime(DateTime value)
+        public void SetLastFetched(DateTime value)
         {
-            this.createdTime = value;
+            this.lastFetched = value;
         }
 
         /// <summary>
@@ -158,12 +158,12 @@ namespace EntryCaching
         /// <summary>
         /// 上次刷新时间
         /// </summary>
-        private DateTime lastAccessed;
+        private DateTime lastRefreshed;
 
         /// <summary>
         /// 最后访问时间
         /// </summary>
-        private DateTime createdTime;
+        private DateTime lastFetched;
 
         /// <summary>
         /// 初始化本地计划

@@ -78,7 +78,7 @@ namespace MetadataCache
         /// <param name="entry">缓存项</param>
         public void LoadMetadata(EntryCaching.CacheEntry entry)
         {
-            // Fallback creation time used when the index file has no readable timestamp for this
+            // Fallback fetch time used when the index file has no readable timestamp for this
             // entry.
             DateTime dt = DateTime.Parse("2013-09-10 09:10:56");
             try
@@ -86,12 +86,12 @@ namespace MetadataCache
                 // If the stored timestamp is missing or unparsable, the entry keeps the fallback
                 // time and the metadata file is not read at all.
                 string from = new IniConfiguration.IniFile(this.GetIndexFilePath()).ReadValue("POTS", entry.GetId().ToString());
-                entry.SetCreatedTime(DateTime.Parse(from));
-                entry.SetLastAccessed(entry.GetCreatedTime());
+                entry.SetLastFetched(DateTime.Parse(from));
+                entry.SetLastRefreshed(entry.GetLastFetched());
             }
             catch
             {
-                entry.SetCreatedTime(dt);
+                entry.SetLastFetched(dt);
                 return;
             }
             try
@@ -119,16 +119,16 @@ namespace MetadataCache
             if (entry.Metadata == null)
                 val = DateTime.Parse("2013-09-10 09:10:56");
             else 
-                val = entry.GetCreatedTime();
+                val = entry.GetLastFetched();
             Type type = ZENSANIA.Objects.ClassProvider.GetType("Local", "DataMetadataProxy");
             object obj = ZENSANIA.Services.ServiceContainer.GetService(type);
-            // The time is captured before the remote call and becomes the new creation time even
+            // The time is captured before the remote call and becomes the new fetch time even
             // when nothing new comes back.
             DateTime now = DateTime.Now;
             //拿到数据
             string xml = (string)type.InvokeMember("LoadMetadata",
                 System.Reflection.BindingFlags.InvokeMethod, null, obj, new object[] { entry.GetId(), val });
-            entry.SetCreatedTime(now);
+            entry.SetLastFetched(now);
 
             // An empty reply leaves the current metadata, files and index untouched.
             if (string.IsNullOrEmpty(xml) == false)

@@ -188,7 +188,6 @@ namespace DataQueries
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public object LoadDataFromScript(Guid inputid, InputMetadata inputmeta, string filterString)
         {
-            object result = null;
             if (inputmeta == null)
                 return null;
             Type entityType = inputmeta.GeTData(); 
@@ -213,7 +212,7 @@ namespace DataQueries
                     luaEngine.Dispose();
                 }
             }
-            result = ServiceContainer.GetService<ICacheService>().GetData(inputmeta.DataType, queryCondition, inputmeta.Top);
+            object result = ServiceContainer.GetService<ICacheService>().GetData(inputmeta.DataType, queryCondition, inputmeta.Top);
             IList valueList = Activator.CreateInstance(typeof(List<>).MakeGenericType(new Type[] { inputmeta.GeTData() })) as IList;
             foreach (var item in (result as IList))
             {
@@ -268,11 +267,10 @@ namespace DataQueries
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public object GetCachedMetadataRows(Guid inputid)
         {
-            object dataSource = null;
             InputMetadata inputmeta = MetadataCache2.GetMetadata(inputid);
             if (inputmeta == null)
                 return null;
-            dataSource = Cache.Get(inputmeta.GeTData());
+            object dataSource = Cache.Get(inputmeta.GeTData());
             if (dataSource == null)
                 return null;
             IList list = (IList)dataSource;
@@ -310,8 +308,7 @@ namespace DataQueries
                 return;
             foreach (Column col in filterColumns)
             {
-                string filterValue = string.Empty;
-                filterValue = inputmeta.Filters.Where((InputMetadata.FilterColumn p) =>
+                string filterValue = inputmeta.Filters.Where((InputMetadata.FilterColumn p) =>
                 {
                     return p.Name == col.Property.Name;
                 }).FirstOrDefault<InputMetadata.FilterColumn>().Value;

@@ -81,7 +81,7 @@ namespace MetadataEditor {
 		{
 			// Confirm requires at least one column with Visible set; an empty Columns list also
 			// fails this check.
-			if (System.Linq.Enumerable.Count<ZENSANIA.Metadatas.InputMetadata.InputColumn>(System.Linq.Enumerable.Where<ZENSANIA.Metadatas.InputMetadata.InputColumn>((System.Collections.Generic.IEnumerable<ZENSANIA.Metadatas.InputMetadata.InputColumn>) this.metadata.Columns, p => p.Visible)) != 0)
+			if (this.metadata.Columns.Count(p => p.Visible) != 0)
 				{
 					return true;
 				}
@@ -108,44 +108,20 @@ namespace MetadataEditor {
 		}
 		private void selectAllButton_Click(object sender, EventArgs e)
 		{
-			IEnumerator enumerator = ((IEnumerable) this.columnsGridView.Rows).GetEnumerator();
-			try
+			foreach (System.Windows.Forms.DataGridViewRow row in this.columnsGridView.Rows)
 				{
-					while (enumerator.MoveNext())
-						{
-							System.Windows.Forms.DataGridViewRow row = (System.Windows.Forms.DataGridViewRow)
-								enumerator.Current;
-							// Cell 0 is the visible checkbox column, the first in the grid's
-							// column order; reordering the grid's columns would change which cell
-							// these loops set.
-							row.Cells[0].Value = true;
-						}
-				} finally {
-				System.IDisposable disposable = enumerator as System.IDisposable;
-				if (disposable != null)
-					{
-						disposable.Dispose();
-					}
-			}
+					// Cell 0 is the visible checkbox column, the first in the grid's
+					// column order; reordering the grid's columns would change which cell
+					// these loops set.
+					row.Cells[0].Value = true;
+				}
 		}
 		private void clearAllButton_Click(object sender, EventArgs e)
 		{
-			IEnumerator enumerator = ((IEnumerable) this.columnsGridView.Rows).GetEnumerator();
-			try
+			foreach (System.Windows.Forms.DataGridViewRow row in this.columnsGridView.Rows)
 				{
-					while (enumerator.MoveNext())
-						{
-							System.Windows.Forms.DataGridViewRow row = (System.Windows.Forms.DataGridViewRow)
-								enumerator.Current;
-							row.Cells[0].Value = false;
-						}
-				} finally {
-				System.IDisposable disposable = enumerator as System.IDisposable;
-				if (disposable != null)
-					{
-						disposable.Dispose();
-					}
-			}
+					row.Cells[0].Value = false;
+				}
 		}
 		protected override void Dispose(bool disposing)
 		{

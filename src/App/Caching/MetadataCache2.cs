@@ -75,30 +75,22 @@ namespace App.Caching
         return inputMetadata;
       }
 
-      Dictionary<string, object>.Enumerator enumerator = value.GetEnumerator();
-      try
+      foreach (KeyValuePair<string, object> item in value)
       {
-        while (enumerator.MoveNext())
+        FilterState state = new FilterState();
+        state.item = item;
+        // The first filter whose name equals the stored key exactly (ordinal, case-sensitive)
+        // receives the value; keys with no matching filter are skipped.
+        InputMetadata.FilterColumn filterColumn = inputMetadata.Filters.Where(state.Matches).FirstOrDefault();
+        if (filterColumn == null)
         {
-          FilterState state = new FilterState();
-          state.item = enumerator.Current;
-          // The first filter whose name equals the stored key exactly (ordinal, case-sensitive)
-          // receives the value; keys with no matching filter are skipped.
-          InputMetadata.FilterColumn filterColumn = ((IEnumerable<InputMetadata.FilterColumn>)inputMetadata.Filters).Where(state.Matches).FirstOrDefault();
-          if (filterColumn == null)
-          {
-            continue;
-          }
-
-          filterColumn.Enable = true;
-          // Stored values are turned into text with ToString, so a null stored value throws here.
-          filterColumn.Value = state.item.Value.ToString();
-          filterColumn.Type = Hashing.CryptoHelper.LookupString(2114);
+          continue;
         }
-      }
-      finally
-      {
-        enumerator.Dispose();
+
+        filterColumn.Enable = true;
+        // Stored values are turned into text with ToString, so a null stored value throws here.
+        filterColumn.Value = state.item.Value.ToString();
+        filterColumn.Type = Hashing.CryptoHelper.LookupString(2114);
       }
 
       return inputMetadata;

@@ -512,7 +512,6 @@ namespace ZENSANIA.Windows.UI.Controls
 
         public void SetSelectedItem(TextBox textBox, object value)
         {
-            TextBox c = textBox;
             ControlBinding extender = GetEntry(textBox);
             if (extender == null)
                 return;
@@ -520,8 +519,8 @@ namespace ZENSANIA.Windows.UI.Controls
             {
                 extender.SetSelectedItem(null);
                 extender.GetGridControl().SetCurrentItem(null);
-                c.Tag = null;
-                ClearText(c);
+                textBox.Tag = null;
+                ClearText(textBox);
                 return;
             }
             InputMetadata im = MetadataCache2.GetMetadata(extender.GetMetadataId());
@@ -532,8 +531,8 @@ namespace ZENSANIA.Windows.UI.Controls
             if (im.GeTData() != value.GetType())
                 return;
             extender.SetSelectedItem(value);
-            c.Tag = value;
-            ShowSelectedText(c);
+            textBox.Tag = value;
+            ShowSelectedText(textBox);
         }
 
         public void SetSelectedValue(TextBox control, object value)
@@ -609,10 +608,9 @@ namespace ZENSANIA.Windows.UI.Controls
         /// <returns></returns>
         private ControlBinding FindExtender(TextBox c)
         {
-            TextBox textBox = c;
-            if (textBox == null)
+            if (c == null)
                 return null;
-            return extenders.Where(p => p.GetTextBox() == textBox).FirstOrDefault();
+            return extenders.Where(p => p.GetTextBox() == c).FirstOrDefault();
         }
         #region
 

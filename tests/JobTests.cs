@@ -299,7 +299,7 @@ namespace Tests
             Assert.Equal(TimeSpan.FromMinutes(30), restarted.GetLifetime());
 
             Harness.Republish(id, 8);
-            EntryCaching.CacheEntry entry = store.Database().Find(id);
+            EntryCaching.CacheEntry entry = store.GetCacheManager().Find(id);
             entry.SetLastRefreshed(DateTime.Now.AddMinutes(-31));
             Assert.Equal(8, MetadataCache2.GetMetadata(id).Top);
         }

@@ -77,7 +77,7 @@ namespace Tests
         {
             Guid id = Harness.Metadata(m => m.UpdateCycle = 90), zero = Harness.Metadata(m => m.UpdateCycle = 0);
             Assert.Equal(10, MetadataCache2.GetMetadata(id).Top);
-            Assert.Equal(TimeSpan.FromMinutes(90), MetadataCache.MetadataStore.GetInstance().Database().Find(id).GetLifetime());
+            Assert.Equal(TimeSpan.FromMinutes(90), MetadataCache.MetadataStore.GetInstance().GetCacheManager().Find(id).GetLifetime());
             Harness.Republish(id, 4);
             Assert.Equal(10, MetadataCache2.GetMetadata(id).Top);
 

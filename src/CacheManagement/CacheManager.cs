@@ -35,8 +35,8 @@ namespace CacheManagement
             entry.SetLifetime(lifetime);
             // Loading and the first sync run before the entry is added to the table. A failure in
             // either leaves no entry behind.
-            entry.Register();
-            CacheManager.EvictEntry(entry);
+            entry.LoadMetadata();
+            CacheManager.SyncEntry(entry);
             // The whole method is already synchronized on this instance. This lock and ContainsKey
             // only guard the add. On a duplicate id the stored entry is kept, but the newly built
             // one is still returned.
@@ -76,7 +76,7 @@ namespace CacheManagement
             // A zero lifetime resyncs on every lookup and ignores the updating flag.
             if (lifetime.TotalMinutes == 0.0)
             {
-                CacheManager.EvictEntry(entry);
+                CacheManager.SyncEntry(entry);
                 return entry;
             }
             DateTime lastRefreshed = entry.GetLastRefreshed();
@@ -88,7 +88,7 @@ namespace CacheManagement
                 // The timestamp is moved forward before the sync, so other lookups see the entry
                 // as fresh while it refreshes.
                 entry.SetLastRefreshed(ZENSANIA.Environment.NowTime);
-                entry.Evict();
+                entry.SyncMetadata();
             }
             return entry;
         }
@@ -132,9 +132,9 @@ namespace CacheManagement
         }
 
         [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
-        internal static void EvictEntry(object entry)
+        internal static void SyncEntry(object entry)
         {
-            ((CacheEntry)entry).Evict();
+            ((CacheEntry)entry).SyncMetadata();
         }
 
         [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]

@@ -169,9 +169,9 @@ namespace EntryCaching
         /// 初始化本地计划
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
-        internal void Register()
+        internal void LoadMetadata()
         {
-            ((MetadataStore)CacheEntry.GetHub()).LoadMetadata(this);
+            ((MetadataStore)CacheEntry.GetStore()).LoadMetadata(this);
         }
 
         /// <summary>
@@ -179,9 +179,9 @@ namespace EntryCaching
         /// lifetime has elapsed, and on every lookup when the lifetime is zero.
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
-        internal void Evict()
+        internal void SyncMetadata()
         {
-            ((MetadataStore)CacheEntry.GetHub()).SyncMetadata(this);
+            ((MetadataStore)CacheEntry.GetStore()).SyncMetadata(this);
         }
 
         /// <summary>
@@ -198,7 +198,7 @@ namespace EntryCaching
         /// Returns the store's shared instance as object, so callers must cast it to MetadataStore.
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
-        internal static object GetHub()
+        internal static object GetStore()
         {
             return MetadataStore.GetInstance();
         }

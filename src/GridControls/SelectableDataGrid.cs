@@ -13,7 +13,7 @@ namespace GridControls
         public delegate void CellClickedHandler(object sender);
 
         private CellClickedHandler _CellContextMenuStripSelect;
-        int fieldWidth = 41;
+        int rowHeaderWidth = 41;
         IContainer components;
 
         /// <summary>
@@ -99,7 +99,7 @@ namespace GridControls
                 PaintHeader(e);
 
                 // Records the row header width as last painted.
-                fieldWidth = e.CellBounds.Width;
+                rowHeaderWidth = e.CellBounds.Width;
                 e.Handled = true;
             }
         }

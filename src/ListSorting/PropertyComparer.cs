@@ -15,7 +15,7 @@ namespace ListSorting
     /// </summary>
     class PropertyComparer<TEntity> : IComparer<TEntity> where TEntity : IDataEntity
     {
-        private PropertyDescriptorCollection properties1;
+        private PropertyDescriptorCollection properties;
         private List<Sorting.SortDescriptor> sortFields;
 
         public PropertyComparer(List<Sorting.SortDescriptor> sortFields)
@@ -37,13 +37,13 @@ namespace ListSorting
 
         private PropertyDescriptor GetPropertyDescriptor(string key)
         {
-            if (properties1 == null)
+            if (properties == null)
             {
                 // Property lookup is cached on first use and reused for every later comparison.
-                properties1 = TypeDescriptor.GetProperties(typeof(TEntity));
+                properties = TypeDescriptor.GetProperties(typeof(TEntity));
             }
             // 对传入键值进行比较，如果与属性名相同，返回该属性描述符
-            foreach (PropertyDescriptor prop in properties1)
+            foreach (PropertyDescriptor prop in properties)
             {
                 if ((prop.Name == key))
                 {

@@ -16,7 +16,7 @@ namespace MetadataCache
         /// </summary>
         private static MetadataStore instance = null;
         private string cacheFolder = string.Empty;
-        private CacheManagement.CacheManager database;
+        private CacheManagement.CacheManager cacheManager;
         private static object syncRoot = new object();
         /// <summary>
         /// 初始化
@@ -25,8 +25,8 @@ namespace MetadataCache
         {
             if (!System.IO.Directory.Exists(this.GetCacheFolder()))
                 System.IO.Directory.CreateDirectory(this.GetCacheFolder());
-            database = new CacheManagement.CacheManager();
-            database.Initialize();
+            cacheManager = new CacheManagement.CacheManager();
+            cacheManager.Initialize();
         }
         /// <summary>
         /// 唯一实例
@@ -68,9 +68,9 @@ namespace MetadataCache
         /// <summary>
         /// 缓存管理器
         /// </summary>
-        public CacheManagement.CacheManager Database()
+        public CacheManagement.CacheManager GetCacheManager()
         {
-            return database;
+            return cacheManager;
         }
         /// <summary>
         /// 从本地读取元数据

@@ -63,7 +63,7 @@ namespace App.Caching
 
       // The metadata comes from the shared store entry, so the changes below alter that cached
       // object rather than a copy.
-      InputMetadata inputMetadata = (InputMetadata)GetMetadataObject(MetadataCache.MetadataStore.GetInstance().Database().Find(id));
+      InputMetadata inputMetadata = (InputMetadata)GetMetadataObject(MetadataCache.MetadataStore.GetInstance().GetCacheManager().Find(id));
       Dictionary<string, object> value;
       // StoreValues is synchronized on the instance, so the read takes the same lock.
       lock (GetInstance())
@@ -98,8 +98,8 @@ namespace App.Caching
 
     public static void RegisterMetadata(Guid id, InputMetadata metadata)
     {
-      ((MetadataCache.MetadataStore)GetRuntimeHost()).SaveMetadata(id, metadata);
-      ((CacheManagement.CacheManager)GetService(GetRuntimeHost())).Find(id).Metadata = metadata;
+      ((MetadataCache.MetadataStore)GetStore()).SaveMetadata(id, metadata);
+      ((CacheManagement.CacheManager)GetCacheManager(GetStore())).Find(id).Metadata = metadata;
     }
 
     /// <summary>
@@ -115,14 +115,14 @@ namespace App.Caching
       return ((EntryCaching.CacheEntry)entry).Metadata;
     }
 
-    internal static object GetRuntimeHost()
+    internal static object GetStore()
     {
       return MetadataCache.MetadataStore.GetInstance();
     }
 
-    internal static object GetService(object store)
+    internal static object GetCacheManager(object store)
     {
-      return ((MetadataCache.MetadataStore)store).Database();
+      return ((MetadataCache.MetadataStore)store).GetCacheManager();
     }
 
     private sealed class FilterState

@@ -12,7 +12,7 @@ namespace App.Caching
         /// </summary>
         private static PageCache instance;  // 单例实例
         private static object objlock = new object();  // 防止线程争用
-        private Dictionary<TextBox, TextBoxAutoComplete> cs = new Dictionary<TextBox, TextBoxAutoComplete>();
+        private Dictionary<TextBox, TextBoxAutoComplete> autoCompletes = new Dictionary<TextBox, TextBoxAutoComplete>();
 
         public static PageCache Instance
         {
@@ -35,27 +35,27 @@ namespace App.Caching
         /// <summary>
         /// 添加关联关系,textbox和textboxautocomplete
         /// </summary>
-        public void Add(TextBox textbox, TextBoxAutoComplete autoComple, Guid viewId)
+        public void Add(TextBox textbox, TextBoxAutoComplete autoComplete, Guid viewId)
         {
             // Without a known view nothing is recorded, so Get keeps returning the earlier helper
             // or null.
             if (viewId == Guid.Empty)
                 return;
             // A text box maps to at most one helper; adding again replaces the earlier one.
-            if (cs.ContainsKey(textbox))
+            if (autoCompletes.ContainsKey(textbox))
             {
-                lock (cs)
-                { cs[textbox] = autoComple; }
+                lock (autoCompletes)
+                { autoCompletes[textbox] = autoComplete; }
                 return;
             }
-            lock (cs)
-            { cs.Add(textbox, autoComple); }
+            lock (autoCompletes)
+            { autoCompletes.Add(textbox, autoComplete); }
         }
 
         public TextBoxAutoComplete Get(TextBox textbox)
         {
-            if (cs.ContainsKey(textbox))
-                return cs[textbox];
+            if (autoCompletes.ContainsKey(textbox))
+                return autoCompletes[textbox];
             // Null means no helper was recorded for this text box.
             return null;
         }

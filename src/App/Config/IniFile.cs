@@ -20,7 +20,7 @@ namespace App.Config
         /// <summary>
         /// Full path of the INI file that every read and write uses.
         /// </summary>
-        public string Value
+        public string FilePath
         {
             get { return iniPath; }
             set { iniPath = value; }

@@ -118,7 +118,7 @@ namespace EntryCaching
         }
 
         /// <summary>
-        /// 最后访问时间
+        /// 最后获取时间
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
         public DateTime GetLastFetched()
@@ -127,7 +127,7 @@ namespace EntryCaching
         }
 
         /// <summary>
-        /// 最后访问时间
+        /// 最后获取时间
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
         public void SetLastFetched(DateTime value)
@@ -161,7 +161,7 @@ namespace EntryCaching
         private DateTime lastRefreshed;
 
         /// <summary>
-        /// 最后访问时间
+        /// 最后获取时间
         /// </summary>
         private DateTime lastFetched;
 

@@ -54,10 +54,10 @@ namespace ListSorting
         }
 
         /// <summary>
-        /// Parameters are named in reverse, but ascending fields compare the first argument to the
-        /// second, so ascending yields normal order.
+        /// Ascending fields compare the first argument to the second, descending fields the second
+        /// to the first.
         /// </summary>
-        public int Compare(TEntity right, TEntity left)
+        public int Compare(TEntity x, TEntity y)
         {
             int result = 0;
 
@@ -73,11 +73,11 @@ namespace ListSorting
                 }
                 if (sortField.IsDescending())
                 {
-                    result = CompareField(propertyDescriptor.GetValue(left), propertyDescriptor.GetValue(right));
+                    result = CompareField(propertyDescriptor.GetValue(y), propertyDescriptor.GetValue(x));
                 }
                 else
                 {
-                    result = CompareField(propertyDescriptor.GetValue(right), propertyDescriptor.GetValue(left));
+                    result = CompareField(propertyDescriptor.GetValue(x), propertyDescriptor.GetValue(y));
                 }
                 if (result != 0)
                 {

@@ -53,8 +53,8 @@ namespace MetadataCache
             if (string.IsNullOrEmpty(cacheFolder))
             {
                 string dir = ZENSANIA.Environment.BaseDirectory;
-                int para = ZENSANIA.Environment.HashCode;
-                cacheFolder = System.IO.Path.Combine(dir, string.Format("CR{0}", para.ToString("x")));
+                int hash = ZENSANIA.Environment.HashCode;
+                cacheFolder = System.IO.Path.Combine(dir, string.Format("CR{0}", hash.ToString("x")));
             }
             return cacheFolder;
         }

@@ -82,13 +82,13 @@ namespace System.Windows.Forms
             TextBoxAutoComplete autoComplete = PageCache.Instance.Get(textBox);
             if (autoComplete == null)
                 return null;
-            var it = autoComplete.GetEntry(textBox);
-            if (it == null)
+            var binding = autoComplete.GetEntry(textBox);
+            if (binding == null)
                 return null;
-            ZENSANIA.Metadatas.InputMetadata im = MetadataCache2.GetMetadata(it.GetMetadataId());
+            ZENSANIA.Metadatas.InputMetadata im = MetadataCache2.GetMetadata(binding.GetMetadataId());
             if (im == null)
                 return null;
-            return ZENSANIA.Windows.UI.Controls.TextBoxAutoComplete.ResolveValue(it.GetMetadataId(), im, dataSource, condition);
+            return ZENSANIA.Windows.UI.Controls.TextBoxAutoComplete.ResolveValue(binding.GetMetadataId(), im, dataSource, condition);
         }
     }
 }

@@ -620,37 +620,37 @@ namespace ZENSANIA.Windows.UI.Controls
         /// <param name="guid"></param>
         /// <param name="im"></param>
         /// <param name="value"></param>
-        /// <param name="seachValue"></param>
+        /// <param name="searchValue"></param>
         /// <returns></returns>
-        internal static object ResolveValue(Guid guid, InputMetadata im, object value, string seachValue)
+        internal static object ResolveValue(Guid guid, InputMetadata im, object value, string searchValue)
         {
             // A script is used only when UseScript is set and the script text is not empty.
             // Otherwise the rows are filtered by the enabled condition columns in C#.
-            if (im.UseScript && !string.IsNullOrEmpty(im.Script)) return InputMetadataLuaRepository(guid, im, value, seachValue);
-            return InputMetadataCSharpRepository(guid, im, value, seachValue);
+            if (im.UseScript && !string.IsNullOrEmpty(im.Script)) return InputMetadataLuaRepository(guid, im, value, searchValue);
+            return InputMetadataCSharpRepository(guid, im, value, searchValue);
         }
 
         #region C#读取数据
-        private static object InputMetadataCSharpRepository(Guid guid, InputMetadata im, object value, string seachValue)
+        private static object InputMetadataCSharpRepository(Guid guid, InputMetadata im, object value, string searchValue)
         {
             var listType = typeof(System.Collections.Generic.List<>).MakeGenericType(im.GeTData());
             System.Collections.IList list = Activator.CreateInstance(listType) as System.Collections.IList;
-            IList _list = value as IList;
+            IList source = value as IList;
             // A value that is not a list, or an empty list, is passed through unfiltered. Callers
             // therefore may get back the same object they passed in, not a new List of the entity
             // type.
-            if (_list == null) return value;
-            if (_list.Count == 0) return value;
+            if (source == null) return value;
+            if (source.Count == 0) return value;
             var conditions = im.Conditions.Where(q => q.Enable).Select(q => q.Name).ToList();
-            ColumnCollection cols = (ColumnCollection)((IBaseDataEntity)(_list[0] as IDataEntity)).GetColumns();
-            var cs = new List<Column>();
+            ColumnCollection cols = (ColumnCollection)((IBaseDataEntity)(source[0] as IDataEntity)).GetColumns();
+            var conditionColumns = new List<Column>();
             foreach (var c in cols.Where(col => conditions.Contains(col.PropertyName)).ToList())
             {
                 // The columns are cloned because their Tag is overwritten below with a match mode.
                 // The clone keeps those marks off the column collection the entity hands out.
-                cs.Add((Column)c.Clone());
+                conditionColumns.Add((Column)c.Clone());
             }
-            foreach (var c in cs)
+            foreach (var c in conditionColumns)
             {
                 // Start with 1 so that a condition whose type cannot be read (for example when no
                 // condition matches this column and the lookup throws) still gets the starts-with
@@ -667,40 +667,40 @@ namespace ZENSANIA.Windows.UI.Controls
                 {
                 }
             }
-            foreach (var o in _list)
+            foreach (var o in source)
             {
                 // Top caps how many rows are kept, and zero or less means no cap. With Top = 20,
                 // the scan stops once 20 matching rows have been collected, so rows later in the
                 // source are never looked at, even if sorting would have moved them ahead.
                 if (im.Top > 0 && list.Count >= im.Top)
                     break;
-                bool IsAdd = false;
-                foreach (Column c in cs)
+                bool isAdded = false;
+                foreach (Column c in conditionColumns)
                 {
-                    bool isContian = false;
-                    string seach = Convert.ToString(((IGetValue)o).GetValue(c));
+                    bool isMatch = false;
+                    string cellText = Convert.ToString(((IGetValue)o).GetValue(c));
                     // Tag was set to 1, 2 or 3 by the loop above. With 2 the search text may
                     // appear anywhere in the value, with 3 it must end the value, and any other
                     // value means it must start the value. All three checks ignore case.
-                    int t = (int)c.Tag;
-                    if (t == 2)
-                        isContian = seach.ToUpper().Contains(seachValue.ToUpper());
+                    int matchMode = (int)c.Tag;
+                    if (matchMode == 2)
+                        isMatch = cellText.ToUpper().Contains(searchValue.ToUpper());
                     else
                     {
-                        if (t == 3)
-                            isContian = seach.EndsWith(seachValue, StringComparison.CurrentCultureIgnoreCase);
+                        if (matchMode == 3)
+                            isMatch = cellText.EndsWith(searchValue, StringComparison.CurrentCultureIgnoreCase);
                         else
-                            isContian = StringExtension.StartsWithEx(seach, seachValue, StringComparison.CurrentCultureIgnoreCase);
+                            isMatch = StringExtension.StartsWithEx(cellText, searchValue, StringComparison.CurrentCultureIgnoreCase);
                     }
                     // A row is kept when any one enabled condition column matches. The columns are
                     // ORed, not ANDed.
-                    if (isContian)
+                    if (isMatch)
                     {
-                        IsAdd = true;
+                        isAdded = true;
                         break;
                     }
                 }
-                if (IsAdd)
+                if (isAdded)
                     list.Add(o);
             }
             // Only sorts that are enabled and whose name is a real property of the entity columns
@@ -725,18 +725,18 @@ namespace ZENSANIA.Windows.UI.Controls
         #endregion
 
         #region Lua读取数据
-        private static object InputMetadataLuaRepository(Guid guid, InputMetadata im, object value, string seachValue)
+        private static object InputMetadataLuaRepository(Guid guid, InputMetadata im, object value, string searchValue)
         {
             var listType = typeof(System.Collections.Generic.List<>).MakeGenericType(im.GeTData());
             System.Collections.IList list = Activator.CreateInstance(listType) as System.Collections.IList;
-            IList _list = value as IList;
-            if (_list == null) return value;
-            if (_list.Count == 0) return value;
+            IList source = value as IList;
+            if (source == null) return value;
+            if (source.Count == 0) return value;
             ILuaEngine engine = LuaFramework.GetLuaEngine();
             try
             {
                 engine.DoString(im.Script);
-                foreach (var o in _list)
+                foreach (var o in source)
                 {
                     if (im.Top > 0 && list.Count >= im.Top)
                         break;
@@ -744,7 +744,7 @@ namespace ZENSANIA.Windows.UI.Controls
                     // result for the row and the search text. A script error ends the whole scan.
                     // The error is logged, and the rows matched before the error are still
                     // returned.
-                    if (!(bool)((object[])engine.Invoke(CryptoHelper.LookupString(2430), new object[] { o, seachValue }))[0]) continue;
+                    if (!(bool)((object[])engine.Invoke(CryptoHelper.LookupString(2430), new object[] { o, searchValue }))[0]) continue;
                     list.Add(o);
                 }
             }

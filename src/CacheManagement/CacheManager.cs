@@ -120,27 +120,27 @@ namespace CacheManagement
         }
 
         [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
-        internal static void SetEntryId(object entry, Guid id)
+        internal static void SetEntryId(CacheEntry entry, Guid id)
         {
-            ((CacheEntry)entry).SetId(id);
+            entry.SetId(id);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
-        internal static void SetEntryLastRefreshed(object entry, DateTime time)
+        internal static void SetEntryLastRefreshed(CacheEntry entry, DateTime time)
         {
-            ((CacheEntry)entry).SetLastRefreshed(time);
+            entry.SetLastRefreshed(time);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
-        internal static void SyncEntry(object entry)
+        internal static void SyncEntry(CacheEntry entry)
         {
-            ((CacheEntry)entry).SyncMetadata();
+            entry.SyncMetadata();
         }
 
         [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
-        internal static TimeSpan GetEntryLifetime(object entry)
+        internal static TimeSpan GetEntryLifetime(CacheEntry entry)
         {
-            return ((CacheEntry)entry).GetLifetime();
+            return entry.GetLifetime();
         }
     }
 }

@@ -171,7 +171,7 @@ namespace EntryCaching
         [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
         internal void LoadMetadata()
         {
-            ((MetadataStore)CacheEntry.GetStore()).LoadMetadata(this);
+            CacheEntry.GetStore().LoadMetadata(this);
         }
 
         /// <summary>
@@ -181,24 +181,23 @@ namespace EntryCaching
         [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
         internal void SyncMetadata()
         {
-            ((MetadataStore)CacheEntry.GetStore()).SyncMetadata(this);
+            CacheEntry.GetStore().SyncMetadata(this);
         }
 
         /// <summary>
-        /// Throws if the argument is not an InputMetadata. A null argument also throws, because
-        /// UpdateCycle is read from it.
+        /// A null argument throws, because UpdateCycle is read from it.
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
-        internal static int GetUpdateCycle(object metadata)
+        internal static int GetUpdateCycle(InputMetadata metadata)
         {
-            return ((InputMetadata)metadata).UpdateCycle;
+            return metadata.UpdateCycle;
         }
 
         /// <summary>
-        /// Returns the store's shared instance as object, so callers must cast it to MetadataStore.
+        /// Returns the store's shared instance.
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
-        internal static object GetStore()
+        internal static MetadataStore GetStore()
         {
             return MetadataStore.GetInstance();
         }

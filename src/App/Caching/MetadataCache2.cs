@@ -63,7 +63,7 @@ namespace App.Caching
 
       // The metadata comes from the shared store entry, so the changes below alter that cached
       // object rather than a copy.
-      InputMetadata inputMetadata = (InputMetadata)GetMetadataObject(MetadataCache.MetadataStore.GetInstance().GetCacheManager().Find(id));
+      InputMetadata inputMetadata = GetMetadataObject(MetadataCache.MetadataStore.GetInstance().GetCacheManager().Find(id));
       Dictionary<string, object> value;
       // StoreValues is synchronized on the instance, so the read takes the same lock.
       lock (GetInstance())
@@ -98,8 +98,8 @@ namespace App.Caching
 
     public static void RegisterMetadata(Guid id, InputMetadata metadata)
     {
-      ((MetadataCache.MetadataStore)GetStore()).SaveMetadata(id, metadata);
-      ((CacheManagement.CacheManager)GetCacheManager(GetStore())).Find(id).Metadata = metadata;
+      GetStore().SaveMetadata(id, metadata);
+      GetCacheManager(GetStore()).Find(id).Metadata = metadata;
     }
 
     /// <summary>
@@ -110,19 +110,19 @@ namespace App.Caching
       syncRoot = new object();
     }
 
-    internal static object GetMetadataObject(object entry)
+    internal static InputMetadata GetMetadataObject(EntryCaching.CacheEntry entry)
     {
-      return ((EntryCaching.CacheEntry)entry).Metadata;
+      return entry.Metadata;
     }
 
-    internal static object GetStore()
+    internal static MetadataCache.MetadataStore GetStore()
     {
       return MetadataCache.MetadataStore.GetInstance();
     }
 
-    internal static object GetCacheManager(object store)
+    internal static CacheManagement.CacheManager GetCacheManager(MetadataCache.MetadataStore store)
     {
-      return ((MetadataCache.MetadataStore)store).GetCacheManager();
+      return store.GetCacheManager();
     }
 
     private sealed class FilterState
@@ -134,14 +134,14 @@ namespace App.Caching
         return NamesEqual(GetColumnName(column), item.Key);
       }
 
-      internal static object GetColumnName(object column)
+      internal static string GetColumnName(InputMetadata.FilterColumn column)
       {
-        return ((InputMetadata.FilterColumn)column).Name;
+        return column.Name;
       }
 
-      internal static bool NamesEqual(object left, object right)
+      internal static bool NamesEqual(string left, string right)
       {
-        return (string)left == (string)right;
+        return left == right;
       }
     }
   }
